@@ -11,7 +11,7 @@ public class LobbyNetworkManagerScript : NetworkManager
 
     [Scene] public string NonGameScene, GameScene;
 
-    [SerializeField] GameObject mainPlayerPrefab, gameManagerPrefab;
+    [SerializeField] internal GameObject mainPlayerPrefab, gameManagerPrefab;
 
     public override void Awake()
     {

@@ -34,4 +34,20 @@ public class PickupItemScript : NetworkBehaviour
         //Play collide sound.
         CustomAudioSourceScript.PlayClipAtPoint(physCollideSfx[UnityEngine.Random.Range(0, physCollideSfx.Length)], transform.position, 0.3f + (collision.impulse.magnitude / 100));
     }
+
+    private void MirrorProcessed()
+    {
+    }
+
+    public int NetworkAmmoIn
+    {
+        get
+        {
+            return AmmoIn;
+        }
+        set
+        {
+            SetSyncVar(value, ref AmmoIn, 1uL);
+        }
+    }
 }

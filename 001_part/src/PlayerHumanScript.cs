@@ -941,7 +941,7 @@ public class PlayerHumanScript : PlayerScript
 				GameObject obj = UnityEngine.Object.Instantiate((GameObject)Resources.Load("Bullethole"));
 				obj.transform.parent = hitInfo.collider.transform;
 				obj.transform.position = hitInfo.point;
-				obj.transform.rotation = Quaternion.LookRotation(0f - hitInfo.normal);
+				obj.transform.rotation = Quaternion.LookRotation(-hitInfo.normal);
 				obj.transform.Translate(0f, 0f, -0.08f, Space.Self);
 				UnityEngine.Object.Destroy(obj, 20f);
 			}

@@ -203,7 +203,7 @@ public class AutoRestartMatch : BaseUnityPlugin
                         var mi = nm.GetType().GetMethod("OnServerAddPlayer", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                         if (mi != null)
                         {
-                            mi.Invoke(nm, new object[] { conn });
+                            mi.Invoke(nm, new object[] { conn, new AddPlayerMessage() });
                             Logger.LogInfo($"PostRestart: Invoked OnServerAddPlayer (connId={kv.Key})");
                         }
                     }

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The weapon model held in the player's hands.
+/// </summary>
+public class WeaponScript : MonoBehaviour
+{
+    public bool Reloadable;
+}
