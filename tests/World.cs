@@ -40,6 +40,17 @@ static class World
 
     public static T First<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
+    /// <summary>A serialized field of a component, private ones too.</summary>
+    public static T Field<T>(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new MissingFieldException(name);
+    }
+
     public static NetworkedGameManagerScript Manager => NetworkedGameManagerScript._instance;
 
     /// <summary>A player that hosts: Menu, StartHost, Game with its lobby player.</summary>
