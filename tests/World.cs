@@ -21,6 +21,9 @@ static class World
         Debug.echo = false;
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
         PauseScript._isPaused = true;
+        SettingsManagerScript.selectedPlayerClass = PlayerHumanScript.PlayerClass.Recon;
+        SettingsManagerScript.selectedPlayerModel = PlayerHumanScript.PlayerModel.Cat;
+        SettingsManagerScript.Sunglasses = SettingsManagerScript.FirstAidsForMedic = SettingsManagerScript.CheatMode = false;
         EndDoorScript.endDoorDict.Clear();
         RandomRoomGenerationScript.inst = null;
         SceneManager.LoadScene(0);
