@@ -1,0 +1,93 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class RoundTests
+{
+    static InteractScriptNet[] Documents() => Object.FindObjectsOfType<InteractScriptNet>().Where(i => i.task == InteractScriptNet.InteractTask.DocumentPickup).ToArray();
+
+    [Fact]
+    public void DocumentsCountOnceOpenTheExitsAndAHumanAtAnOpenExitEscapesToTheWinScreen()
+    {
+        PlayerHumanScript player = World.Play(m => m.DocsAmount = 3);
+        InteractScriptNet[] docs = Documents();
+        LobbyPlayerScript lobby = World.First<LobbyPlayerScript>();
+        player.CmdUseInteractScript(docs[0].netId);
+        docs[0].StartInteraction();
+        World.Step();
+        Assert.Equal(1, World.Manager.DocumentsCollected);
+        Assert.Contains("HQ: Folder secured. Keep searching. (1)", GUI.ScreenText);
+        Assert.Equal(2, Documents().Length);
+
+        player.UselessVoidToTeleportToEndingPoint();
+        World.Step(10);
+        Assert.True(player);
+        foreach (InteractScriptNet doc in Documents()) player.CmdUseInteractScript(doc.netId);
+        World.Step();
+        Assert.Contains("HQ: That is everything we need.", GUI.ScreenText);
+        Assert.All(EndDoorScript.endDoorDict.Values, Assert.True);
+
+        player.transform.position = Vector3.zero;
+        World.Step(5);
+        player.UselessVoidToTeleportToEndingPoint();
+        World.Until(() => SceneManager.GetActiveScene().name == "WinScreen", 20);
+        Assert.True(lobby.Escaped);
+        Assert.False(World.Manager.GameHasStarted);
+    }
+
+    [Fact]
+    public void TheEscapeSequenceIsSentOnceAndTheChargeIsDefusedOnce()
+    {
+        World.Host();
+        World.Manager.DocumentsAmount = 2;
+        World.Manager.AddDocument();
+        Assert.Empty(EndDoorScript.endDoorDict);
+        var exit = World.First<EndDoorScript>();
+        World.Manager.AddDocument();
+        Assert.True(EndDoorScript.endDoorDict[exit.GetInstanceID()]);
+        EndDoorScript.endDoorDict.Clear();
+        World.Manager.AddDocument();
+        World.Manager.DS_DefuseCharge();
+        Assert.Empty(EndDoorScript.endDoorDict);
+    }
+
+    [Fact]
+    public void HurtPlayerTakesHealthOffAPlayerOrABot()
+    {
+        PlayerHumanScript player = World.Play();
+        BotScript bot = World.First<BotScript>();
+        World.Manager.HurtPlayer(25f, bot.netId);
+        World.Manager.HurtPlayer(10f, player.netId);
+        Assert.Equal(75f, bot.BotHealth);
+        Assert.Equal(90f, player.PlayerHealth);
+        World.Manager.HurtPlayer(10f, 9999);
+    }
+
+    [Fact]
+    public void PlayerStateSurvivesASerializeDeserializeRoundTripAcrossBothClassesBits()
+    {
+        PlayerHumanScript player = World.Play();
+        var copy = Object.Instantiate((GameObject)Resources.Load("PlayerInstance")).GetComponent<PlayerHumanScript>();
+        player.ClearAllDirtyBits();
+        player.NetworkPlayerHealth = 55f;
+        player.NetworkOperativeName = "Tester";
+        player.NetworkModelSkin = 4;
+        var writer = new NetworkWriter();
+        Assert.True(player.OnSerialize(writer, false));
+        copy.OnDeserialize(new NetworkReader(writer.ToArray()), false);
+        Assert.Equal(55f, copy.PlayerHealth);
+        Assert.Equal("Tester", copy.OperativeName);
+        Assert.Equal(4, copy.ModelSkin);
+        Assert.Equal(PlayerHumanScript.PlayerClass.Undefined, copy.currentClass);
+
+        writer = new NetworkWriter();
+        player.NetworkKnockedOut = true;
+        player.OnSerialize(writer, true);
+        copy.OnDeserialize(new NetworkReader(writer.ToArray()), true);
+        Assert.True(copy.KnockedOut);
+        Assert.Equal(player.currentClass, copy.currentClass);
+        Assert.Equal(player.SyncCurrentItemId, copy.SyncCurrentItemId);
+    }
+}
