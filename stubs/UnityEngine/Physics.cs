@@ -122,18 +122,15 @@ namespace UnityEngine
 
         static bool SameBody(Component a, Component b) => a.transform.root == b.transform.root;
 
-        static bool IsSolidFor(Collider c, Component mover) =>
-            !c.isTrigger && !(c is CharacterController) && !SameBody(c, mover) && (c.attachedRigidbody == null || c.attachedRigidbody.isKinematic);
-
         public static void SyncTransforms() { }
 
         /// <summary>Moves a body's box by motion, one axis at a time, stopping at solid boxes.</summary>
-        internal static CollisionFlags MoveBox(Component mover, Vector3 motion, out bool grounded, out List<(Collider hit, int axis, float speed)> hits)
+        internal static CollisionFlags MoveBox(Component mover, Vector3 motion, out bool grounded, out List<(Collider hit, int axis, float speed)> hits, List<(Collider c, Bounds b)> statics = null)
         {
             grounded = false; hits = new List<(Collider, int, float)>();
             var flags = CollisionFlags.None;
             Collider[] own = mover.transform.root.GetComponentsInChildren<Collider>().Where(c => !c.isTrigger).ToArray();
-            Collider[] solids = Live().Where(c => IsSolidFor(c, mover)).ToArray();
+            var solids = (statics ?? Solids(Live())).Where(s => !SameBody(s.c, mover)).ToList();
             foreach (int axis in new[] { 1, 0, 2 })
             {
                 if (motion[axis] == 0f) continue;
@@ -141,9 +138,9 @@ namespace UnityEngine
                 p[axis] += motion[axis];
                 mover.transform.position = p;
                 foreach (Collider body in own)
-                    foreach (Collider s in solids)
+                    foreach (var (s, o) in solids)
                     {
-                        Bounds b = body.bounds, o = s.bounds;
+                        Bounds b = body.bounds;
                         if (!Shrunk(b, axis).Intersects(o)) continue;
                         float shift = motion[axis] > 0 ? o.min[axis] - b.max[axis] - 0.001f : o.max[axis] - b.min[axis] + 0.001f;
                         if (Math.Sign(shift) == Math.Sign(motion[axis]) && shift != 0) continue;
@@ -156,6 +153,9 @@ namespace UnityEngine
             return flags;
         }
 
+        static List<(Collider c, Bounds b)> Solids(IEnumerable<Collider> live) =>
+            live.Where(c => !c.isTrigger && !(c is CharacterController) && (c.attachedRigidbody == null || c.attachedRigidbody.isKinematic)).Select(c => (c, c.bounds)).ToList();
+
         static Bounds Shrunk(Bounds b, int keepAxis)
         {
             Vector3 s = b.size;
@@ -165,8 +165,11 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
+            var live = Live().ToList();
+            List<(Collider c, Bounds b)> statics = Solids(live);
             foreach (Rigidbody rb in EngineLoop.World.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody>()).Where(r => r && !r.isKinematic).ToList())
             {
+                if (rb.touching.Count > 0 && rb.velocity.sqrMagnitude < 0.01f && rb.angularVelocity.sqrMagnitude < 0.01f) continue;
                 if (rb.useGravity) rb.velocity += gravity * dt;
                 rb.velocity *= Math.Max(0f, 1f - rb.drag * dt);
                 Vector3 step = rb.velocity * dt;
@@ -174,7 +177,7 @@ namespace UnityEngine
                 var now = new HashSet<Collider>();
                 for (int i = 0; i < n; i++)
                 {
-                    MoveBox(rb, step / n, out _, out var hits);
+                    MoveBox(rb, step / n, out _, out var hits, statics);
                     foreach (var (hit, axis, speed) in hits)
                     {
                         now.Add(hit);
@@ -192,11 +195,14 @@ namespace UnityEngine
                     rb.angularVelocity *= Math.Max(0f, 1f - rb.angularDrag * dt);
                 }
             }
-            var live = Live().ToList();
             var pairs = new HashSet<(Collider, Collider)>();
+            var movers = live.Where(c => !c.isTrigger && (c is CharacterController || c.attachedRigidbody != null)).Select(c => (c, c.bounds)).ToList();
             foreach (Collider trigger in live.Where(c => c.isTrigger))
-                foreach (Collider other in live.Where(c => !c.isTrigger && (c is CharacterController || c.attachedRigidbody != null)))
-                    if (!SameBody(trigger, other) && trigger.bounds.Intersects(other.bounds)) pairs.Add((trigger, other));
+            {
+                Bounds tb = trigger.bounds;
+                foreach (var (other, ob) in movers)
+                    if (tb.Intersects(ob) && !SameBody(trigger, other)) pairs.Add((trigger, other));
+            }
             foreach (var (t, o) in pairs.Where(p => !triggerPairs.Contains(p))) TriggerMessage("OnTriggerEnter", t, o);
             foreach (var (t, o) in triggerPairs.Where(p => !pairs.Contains(p) && p.Item1 && p.Item2)) TriggerMessage("OnTriggerExit", t, o);
             triggerPairs = pairs;
