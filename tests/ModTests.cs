@@ -1,0 +1,112 @@
+using System.Net.Sockets;
+using Xunit;
+
+public class ModTests
+{
+    [Fact]
+    public void AutoHostStartsABatchModeServerOnTheGivenPortAndStaysIdleOtherwise()
+    {
+        int port = Proc.FreePort();
+        string master = "http://127.0.0.1:" + Proc.FreePort();
+        using (Proc server = Proc.Player("-batchmode", "-port", port.ToString(), "-MasterUrl", master))
+        {
+            server.WaitFor("Active transport: Mirror.TelepathyTransport, Port=" + port);
+            server.WaitFor("Server start requested.");
+            using (var client = new TcpClient("127.0.0.1", port)) Assert.True(client.Connected);
+        }
+        using (Proc server = Proc.Player("-batchmode", "-port", "seventy", "-MasterUrl", master))
+            server.WaitFor("Active transport: Mirror.TelepathyTransport, Port=7777");
+        using (Proc player = Proc.Player("-MasterUrl", master))
+        {
+            player.WaitFor("Not in batchmode; AutoHost is idle.");
+            player.WaitFor("MAIN MENU");
+            Assert.DoesNotContain("Server start requested.", player.Log);
+        }
+    }
+
+    [Fact]
+    public void MasterLinkRegistersTheServerAndThePlayerJoinsItFromTheBrowser()
+    {
+        int masterPort = Proc.FreePort(), port = Proc.FreePort();
+        string master = "http://127.0.0.1:" + masterPort;
+        using Proc masterServer = Proc.Master(masterPort);
+        masterServer.WaitFor("listening");
+        using Proc server = Proc.Player("-batchmode", "-port", port.ToString(), "-MasterUrl", master, "-PublicIP", "127.0.0.1", "-ServerName", "Night Shift");
+        server.WaitFor("Master register ok: 127.0.0.1:" + port);
+        using Proc player = Proc.Player("-MasterUrl", master);
+        player.WaitFor("MAIN MENU");
+        player.Send("F5");
+        player.WaitFor("Night Shift  127.0.0.1:" + port + "  0/8  [Join]");
+        player.Send("click Close");
+        player.Send("F5");
+        player.Send("click Refresh");
+        player.WaitFor("[Join]", times: 2);
+        player.Send("click Join");
+        server.WaitFor("Player joined: connId=1");
+        player.WaitFor("Connected to the server.");
+        server.WaitFor("Master register ok: 127.0.0.1:" + port, 30, 2);
+        player.Send("quit");
+        server.WaitFor("Player left: connId=1");
+        Assert.True(server.Exits(10));
+    }
+
+    static Proc Host()
+    {
+        Proc host = Proc.Player("-MasterUrl", "http://127.0.0.1:" + Proc.FreePort());
+        host.WaitFor("MAIN MENU");
+        host.Send("call LobbyNetworkManagerScript.StartHost");
+        host.WaitFor("Player joined: connId=0");
+        host.Send("call LobbyPlayerScript.CmdChangeReadyState true");
+        host.WaitFor("Class: Recon");
+        return host;
+    }
+
+    [Fact]
+    public void AutoRestartMatchRestartsARoundEndedInTheWinScreenAndANewRoundStarts()
+    {
+        using Proc host = Host();
+        host.Send("call PlayerScript.DevVoidKillPlayer", "call PlayerScript.DevVoidKillPlayer");
+        host.WaitFor("Win screen detected; starting 15s restart timer.");
+        host.WaitFor("Win timer elapsed; restarting match to 'Game'.", 25);
+        host.WaitFor("Restart step 1: ServerChangeScene('Menu')", 10);
+        host.WaitFor("Restart step 2: ServerChangeScene('Game')", 10);
+        host.WaitFor("Restart completed.", 10);
+        host.Send("call LobbyPlayerScript.CmdChangeReadyState true");
+        host.WaitFor("Class: Recon", times: 2);
+    }
+
+    [Fact]
+    public void GameplayFixesGuardsDoorsEscapesAndBots()
+    {
+        using Proc host = Host();
+        host.WaitFor("GameplayFixes patched.");
+        host.Send("call NavMeshObstacle.get_enabled", "call DoorScript.InteractWithDoor", "call NavMeshObstacle.get_enabled");
+        string first = host.WaitFor("NavMeshObstacle.get_enabled returned"), second = host.WaitFor("NavMeshObstacle.get_enabled returned", times: 2);
+        Assert.NotEqual(first, second);
+        if (second.EndsWith("False")) host.Send("call DoorScript.InteractWithDoor");
+        host.Send("call DoorScript.set_NetworkDoorHealth 0", "call NavMeshObstacle.get_enabled");
+        Assert.EndsWith("False", host.WaitFor("NavMeshObstacle.get_enabled returned", times: 3));
+
+        host.Send("call BotScript.get_netId");
+        string bot = host.WaitFor("BotScript.get_netId returned").Split(' ')[^1];
+        host.Send("call NetworkedGameManagerScript.HurtPlayer 200 " + bot);
+        host.WaitFor("Bot died, 0 left.");
+        host.Send("call BotScript.get_netId");
+        Assert.EndsWith(bot, host.WaitFor("BotScript.get_netId returned", times: 2));
+        System.Threading.Thread.Sleep(1500);
+        host.Send("call BotScript.get_netId");
+        host.WaitFor("no active BotScript");
+
+        host.WaitFor("Folders Remaining: 10/10");
+        for (int i = 0; i < 7; i++) host.Send("call InteractScriptNet.StartInteraction");
+        host.WaitFor("Folders Remaining: 3/10");
+        host.Send("call PlayerHumanScript.PlayerEscaped");
+        host.WaitFor("HQ: Not enough folders yet.");
+        host.Send("call InteractScriptNet.StartInteraction");
+        host.WaitFor("Exit Open");
+        host.WaitFor("HQ: That is everything we need.");
+        host.Send("call PlayerHumanScript.UselessVoidToTeleportToEndingPoint");
+        host.WaitFor("Win screen detected");
+        Assert.DoesNotContain("Exit Closed\nHealth", host.Log);
+    }
+}
