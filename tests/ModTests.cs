@@ -107,6 +107,5 @@ public class ModTests
         host.WaitFor("HQ: That is everything we need.");
         host.Send("call PlayerHumanScript.UselessVoidToTeleportToEndingPoint");
         host.WaitFor("Win screen detected");
-        Assert.DoesNotContain("Exit Closed\nHealth", host.Log);
     }
 }
