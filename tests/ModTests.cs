@@ -109,3 +109,47 @@ public class ModTests
         host.WaitFor("Win screen detected");
     }
 }
+
+public class ModRuleTests
+{
+    [Fact]
+    public void AfterARestartAConnectionWithoutAPlayerIsReadiedAndGivenOne()
+    {
+        World.Host();
+        var plugin = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(System.AppContext.BaseDirectory, "BepInEx", "plugins", "AutoRestartMatch.dll")).GetType("AutoRestartMatch");
+        var restart = (UnityEngine.MonoBehaviour)new UnityEngine.GameObject("Plugin").AddComponent(plugin);
+        Mirror.NetworkConnection conn = Mirror.NetworkServer.connections[0];
+        Mirror.NetworkServer.Destroy(conn.identity.gameObject);
+        conn.isReady = false;
+        World.Step();
+        restart.StartCoroutine((System.Collections.IEnumerator)plugin.GetMethod("PostRestartSyncRoutine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(restart, null));
+        World.Step(60);
+        Assert.True(conn.isReady);
+        Assert.NotNull(conn.identity);
+        Assert.True(conn.identity.GetComponent<LobbyPlayerScript>().isLocalPlayer);
+    }
+
+    [Fact]
+    public void TheBrowserSkipsListLinesWithTooFewFieldsOrNoPort()
+    {
+        int port = Proc.FreePort();
+        var master = new System.Net.HttpListener();
+        master.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        master.Start();
+        master.BeginGetContext(r =>
+        {
+            var context = master.EndGetContext(r);
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("127.0.0.1:7001|Good|2|8\n127.0.0.1:7002|Short|2\nnoport|Bad|1|8\n127.0.0.1:x|Odd|y|8\n");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }, null);
+        using Proc player = Proc.Player("-MasterUrl", "http://127.0.0.1:" + port);
+        player.WaitFor("MAIN MENU");
+        player.Send("F5");
+        player.WaitFor("2 server(s)");
+        player.WaitFor("Good  127.0.0.1:7001  2/8  [Join]");
+        player.WaitFor("Odd  127.0.0.1:0  0/8  [Join]");
+        Assert.DoesNotContain("Short", player.Log);
+        master.Stop();
+    }
+}
