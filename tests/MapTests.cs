@@ -27,7 +27,7 @@ public class MapTests
         Random.InitState(11);
         World.Play();
         Assert.Equal(first, Layout());
-        Assert.NotEmpty(Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("BrickEnd")));
+        Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("BrickEnd"));
     }
 
     [Fact]
@@ -49,7 +49,7 @@ public class MapTests
     {
         World.Host();
         Generate(NetworkedGameManagerScript.GameModificator.LightsOut);
-        Assert.Empty(Object.FindObjectsOfType<Light>().Where(l => l.GetComponentInParent<RandomRoomScript>() != null));
+        Assert.DoesNotContain(Object.FindObjectsOfType<Light>(), l => l.GetComponentInParent<RandomRoomScript>() != null);
         foreach (RandomRoomScript room in Object.FindObjectsOfType<RandomRoomScript>())
         {
             Texture wall = room.GetComponentInChildren<MeshRenderer>().materials[0].mainTexture;
@@ -88,7 +88,11 @@ public class MapTests
         World.Manager.DocsAmount = 6;
         Generate();
         Assert.Single(Object.FindObjectsOfType<InteractScriptNet>());
-        Assert.Equal(InteractScriptNet.InteractTask.DemoSquadBomb, World.First<InteractScriptNet>().task);
+        InteractScriptNet charge = World.First<InteractScriptNet>();
+        Assert.Equal(InteractScriptNet.InteractTask.DemoSquadBomb, charge.task);
         Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "RandGen_roomCorpse(Clone)");
+        charge.StartInteraction();
+        Assert.All(World.Field<GameObject[]>(charge, "specObjs"), o => Assert.False(o.activeSelf));
+        Assert.True(EndDoorScript.endDoorDict.Values.Single());
     }
 }
