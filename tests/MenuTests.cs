@@ -75,7 +75,7 @@ public class MenuTests
         Directory.CreateDirectory(Path.Combine(temp, "Pictures"));
         try
         {
-            World.Fresh();
+            World.Play();
             Input.Press("F9");
             World.Step();
             Input.Press("F9");

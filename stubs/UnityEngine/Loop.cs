@@ -319,7 +319,7 @@ namespace UnityEngine
         public static void Quit() { Debug.Log("Application.Quit"); EngineLoop.QuitRequested = true; }
         public static string persistentDataPath
         {
-            get => dataPath ?? (dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameData"));
+            get => dataPath ?? (dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "GameData"));
             set => dataPath = value;
         }
         public static event Action<string, string, LogType> logMessageReceived;
