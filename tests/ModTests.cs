@@ -72,7 +72,7 @@ public class ModTests
         host.WaitFor("Restart step 2: ServerChangeScene('Game')", 10);
         host.WaitFor("Restart completed.", 10);
         host.Send("call LobbyPlayerScript.CmdChangeReadyState true");
-        host.WaitFor("Class: Recon", times: 2);
+        host.WaitFor("end random generation coroutine", times: 6);
     }
 
     [Fact]
