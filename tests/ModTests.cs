@@ -8,13 +8,13 @@ public class ModTests
     {
         int port = Proc.FreePort();
         string master = "http://127.0.0.1:" + Proc.FreePort();
-        using (Proc server = Proc.Player("-batchmode", "-port", port.ToString(), "-MasterUrl", master))
+        using (Proc server = Proc.Player("-batchmode", "-port", port.ToString(), "-MasterUrl", master, "-PublicIP", "127.0.0.1"))
         {
             server.WaitFor("Active transport: Mirror.TelepathyTransport, Port=" + port);
             server.WaitFor("Server start requested.");
             using (var client = new TcpClient("127.0.0.1", port)) Assert.True(client.Connected);
         }
-        using (Proc server = Proc.Player("-batchmode", "-port", "seventy", "-MasterUrl", master))
+        using (Proc server = Proc.Player("-batchmode", "-port", "seventy", "-MasterUrl", master, "-PublicIP", "127.0.0.1"))
             server.WaitFor("Active transport: Mirror.TelepathyTransport, Port=7777");
         using (Proc player = Proc.Player("-MasterUrl", master))
         {
@@ -52,7 +52,7 @@ public class ModTests
 
     static Proc Host()
     {
-        Proc host = Proc.Player("-MasterUrl", "http://127.0.0.1:" + Proc.FreePort());
+        Proc host = Proc.Player("-MasterUrl", "http://127.0.0.1:" + Proc.FreePort(), "-PublicIP", "127.0.0.1");
         host.WaitFor("MAIN MENU");
         host.Send("call LobbyNetworkManagerScript.StartHost");
         host.WaitFor("Player joined: connId=0");
