@@ -2,7 +2,8 @@
 // through the BepInEx chainloader, loads scene 0 and runs frames in real time. Console lines: a key
 // or button name (or several joined by '+') presses it for one frame; "click <label>" clicks an
 // IMGUI button; "call <Type>.<Method> [args]" calls a public method on the first active component
-// of that type; "quit". The IMGUI text screen is printed whenever it changes, with the log.
+// of that type; "quit". One line is taken a frame. The IMGUI text screen is printed whenever it
+// changes, with the log.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -30,7 +31,7 @@ static class Program
         string shown = "";
         EngineLoop.Run(() =>
         {
-            while (lines.TryDequeue(out string line)) Execute(line.Trim());
+            if (lines.TryDequeue(out string line)) Execute(line.Trim());
             if (GUI.ScreenText != shown)
             {
                 shown = GUI.ScreenText;

@@ -70,7 +70,7 @@ public class NetworkedGameManagerScript : NetworkBehaviour
         roundEnded = false;
         localGamePlayer = null;
         RandomRoomGenerationScript.currentGenNumber = 0;
-        gamemod = GameModificator.Nothing;
+        Networkgamemod = GameModificator.Nothing;
     }
 
     public void ApplySettings()

@@ -53,7 +53,7 @@ namespace Mirror
 
         void OnDestroy()
         {
-            if (singleton == this) SceneManager.sceneLoaded -= SceneLoaded;
+            SceneManager.sceneLoaded -= SceneLoaded;
         }
 
         bool SetupServer()
