@@ -87,6 +87,5 @@ namespace Mirror
     public static class NetworkWriterPool
     {
         public static NetworkWriter GetWriter() => new NetworkWriter();
-        public static void Recycle(NetworkWriter writer) { }
     }
 }

@@ -268,7 +268,6 @@ namespace UnityEngine
         }
 
         internal static void ScheduleInvoke(MonoBehaviour mb, string method, float time) => invokes.Add((mb, method, Time.time + time));
-        internal static void CancelInvokes(MonoBehaviour mb) => invokes.RemoveAll(i => i.mb == (object)mb);
 
         static void RunInvokes()
         {
@@ -315,7 +314,6 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static bool isPlaying => true;
-        public static int targetFrameRate { get; set; } = -1;
         public static void Quit() { Debug.Log("Application.Quit"); EngineLoop.QuitRequested = true; }
         public static string persistentDataPath
         {
@@ -360,12 +358,10 @@ namespace UnityEngine
         static string K(KeyCode k) => k.ToString().ToLowerInvariant();
         public static bool GetKeyDown(KeyCode k) => down.Contains(K(k));
         public static bool GetKey(KeyCode k) => held.Contains(K(k));
-        public static bool GetKeyUp(KeyCode k) => up.Contains(K(k));
         public static bool GetButtonDown(string b) => down.Contains(b.ToLowerInvariant());
         public static bool GetButton(string b) => held.Contains(b.ToLowerInvariant());
         public static bool GetButtonUp(string b) => up.Contains(b.ToLowerInvariant());
         public static bool GetMouseButtonDown(int b) => down.Contains("mouse" + b);
-        public static bool GetMouseButton(int b) => held.Contains("mouse" + b);
         public static float GetAxis(string axis)
         {
             switch (axis)
@@ -417,8 +413,6 @@ namespace UnityEngine
         public static string GetString(string key, string def = "") => Read().TryGetValue(key, out string v) ? v : def;
         public static float GetFloat(string key, float def = 0f) => float.TryParse(GetString(key), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : def;
         public static int GetInt(string key, int def = 0) => int.TryParse(GetString(key), out int i) ? i : def;
-        public static bool HasKey(string key) => Read().ContainsKey(key);
-        public static void Save() { }
     }
 }
 
@@ -431,7 +425,6 @@ namespace UnityEngine.SceneManagement
         public string name => index >= 0 && index < SceneManager.buildList.Count ? SceneManager.buildList[index].name : "";
         public int buildIndex => index;
         public bool isLoaded => loadId != 0;
-        public bool IsValid() => loadId != 0;
     }
 
     public enum LoadSceneMode { Single, Additive }

@@ -55,7 +55,6 @@ namespace UnityEngine
             if (!obj) return;
             EngineLoop.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -98,7 +97,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -168,7 +166,6 @@ namespace UnityEngine
                     EngineLoop.SetEnabled(mb, value);
             }
         }
-        public bool isActiveAndEnabled => enabled && owner.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -178,9 +175,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
         public void StopAllCoroutines() { foreach (var c in coroutines) c.stopped = true; coroutines.Clear(); }
-        public void StopCoroutine(Coroutine c) { if (c != null) { c.stopped = true; coroutines.Remove(c); } }
         public void Invoke(string methodName, float time) => EngineLoop.ScheduleInvoke(this, methodName, time);
-        public void CancelInvoke() => EngineLoop.CancelInvokes(this);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -224,7 +219,6 @@ namespace UnityEngine
             Vector3 r = Quaternion.Inverse(localRotation) * (q - localPosition);
             return new Vector3(r.x / localScale.x, r.y / localScale.y, r.z / localScale.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public Vector3 position
         {
@@ -236,17 +230,13 @@ namespace UnityEngine
             get => parentTransform == null ? localRotation : parentTransform.rotation * localRotation;
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
-        public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
         public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
         public void Translate(Vector3 v, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? rotation * v : v;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
 
         internal IEnumerable<Transform> SelfAndDescendants()
         {

@@ -45,7 +45,6 @@ namespace UnityEngine
     {
         public float height = 2f;
         public float radius = 0.5f;
-        public float stepOffset = 0.3f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
         internal override Vector3 BoxSize => new Vector3(radius * 2, height, radius * 2);
@@ -95,7 +94,6 @@ namespace UnityEngine
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
         public Vector3 impulse { get; internal set; }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 
     public struct RaycastHit
@@ -104,7 +102,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider { get; internal set; }
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public static class Physics
@@ -184,7 +181,7 @@ namespace UnityEngine
                         Vector3 v = rb.velocity; float lost = v[axis]; v[axis] = 0; rb.velocity = v * 0.9f;
                         if (!rb.touching.Add(hit)) continue;
                         var impulse = new Vector3(); impulse[axis] = -lost * rb.mass;
-                        var collision = new Collision { collider = hit, impulse = impulse, relativeVelocity = -impulse / rb.mass };
+                        var collision = new Collision { collider = hit, impulse = impulse };
                         foreach (MonoBehaviour mb in rb.gameObject.GetComponents<MonoBehaviour>()) EngineLoop.Send(mb, "OnCollisionEnter", collision);
                     }
                 }

@@ -11,14 +11,12 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
     }
 
     public class Light : Behaviour
     {
         public float range = 10f;
         public float intensity = 1f;
-        public Color color = Color.white;
     }
 
     public class Texture : Object { public int width = 1, height = 1; }
@@ -27,7 +25,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        public Color color = Color.white;
         public Material() { }
         public Material(Material source) { CopyPropertiesFromMaterial(source); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
@@ -37,7 +34,6 @@ namespace UnityEngine
         {
             textures.Clear();
             foreach (var p in m.textures) textures[p.Key] = p.Value;
-            color = m.color;
         }
     }
 
@@ -58,7 +54,6 @@ namespace UnityEngine
             set { sharedMaterials = value; instanced = true; }
         }
         public Material material { get => materials.FirstOrDefault(); set => materials = new[] { value }; }
-        public Material sharedMaterial => sharedMaterials.FirstOrDefault();
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
@@ -66,9 +61,7 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public int playCount { get; private set; }
-        public void Play() { isPlaying = true; playCount++; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { isPlaying = true; }
     }
 
     public class Animator : Behaviour
@@ -81,7 +74,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
     }
 
     public class AudioClip : Object { public float length; }
@@ -90,14 +82,9 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
-        public bool loop;
-        public float spatialBlend;
         public bool isPlaying { get; private set; }
         public AudioClip lastPlayed { get; private set; }
         public void Play() { isPlaying = true; lastPlayed = clip; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
         public void PlayOneShot(AudioClip c, float volumeScale) { lastPlayed = c; }
     }
 
@@ -266,10 +253,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public bool isStopped;
-        public float speed = 3.5f;
-        public Vector3 destination;
-        public bool hasPath { get; private set; }
-        public bool SetDestination(Vector3 target) { destination = target; hasPath = true; return true; }
-        public void ResetPath() { hasPath = false; }
+        public void ResetPath() { }
     }
 }
