@@ -326,7 +326,7 @@ namespace Mirror
                             () => events.Enqueue(() => { serverClients.TryRemove(id, out _); OnServerDisconnected?.Invoke(id); }));
                     }
                 }
-                catch (SocketException) { }
+                catch (Exception) { }
             }) { IsBackground = true }.Start();
         }
 
