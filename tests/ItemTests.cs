@@ -64,7 +64,9 @@ public class ItemTests
         Assert.True(Vector3.Distance(GameObject.Find("HelmetProp(Clone)").transform.position, player.transform.position + player.transform.forward) < 0.01f);
 
         PickupItemScript dropped = Spawn(1, 0, player.transform.position + new Vector3(0f, 2f, 0f));
-        World.Until(() => GameObject.Find("One shot audio") != null, 200);
+        AudioClip collideSfx = World.Field<AudioClip[]>(dropped, "physCollideSfx").Single();
+        collideSfx.length = 1f;
+        World.Until(() => Object.FindObjectsOfType<AudioSource>().Any(s => s.clip == collideSfx), 200);
     }
 
     [Fact]

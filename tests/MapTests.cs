@@ -13,7 +13,7 @@ public class MapTests
     {
         World.Manager.Networkgamemod = mod;
         World.Manager.OnGameSceneLoaded();
-        World.Until(() => World.Manager.DocumentsAmount != 0);
+        World.Until(() => World.Manager.localGamePlayer != null);
     }
 
     [Fact]
@@ -81,7 +81,9 @@ public class MapTests
         World.Manager.DocsAmount = -5;
         World.Manager.currentGameMode = NetworkedGameManagerScript.GameMode.DocumentFetchPlus;
         Generate();
-        Assert.InRange(Object.FindObjectsOfType<InteractScriptNet>().Count(i => i.task == InteractScriptNet.InteractTask.DocumentPickup), 1, 64);
+        int docs = Object.FindObjectsOfType<InteractScriptNet>().Count(i => i.task == InteractScriptNet.InteractTask.DocumentPickup);
+        Assert.InRange(docs, 1, 64);
+        Assert.Equal(docs, World.Manager.DocumentsAmount);
 
         World.Host();
         World.Manager.currentGameMode = NetworkedGameManagerScript.GameMode.DemoSquad;

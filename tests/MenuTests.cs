@@ -47,6 +47,7 @@ public class MenuTests
         menu.gameVolume.value = 40f;
         menu.MotionBlur.isOn = true;
         menu.ColorAndBloom.isOn = false;
+        menu.cc_brightnessSlider.value = 0.5f;
         SettingsManagerScript._instance.SetPlayerSettings();
         World.Step();
         Assert.Equal(80f, player.freelookscr.GetComponent<Camera>().fieldOfView);
@@ -64,6 +65,13 @@ public class MenuTests
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
         World.Until(() => SceneManager.GetActiveScene().name == "Game" && World.First<LobbyPlayerScript>() != null, 100);
         Assert.False(World.Manager.GameHasStarted);
+
+        SettingsManagerScript.FieldOfView = 65f;
+        World.Host();
+        PauseScript._isPaused = false;
+        World.First<PauseScript>().Continue();
+        Assert.Equal(80f, MenuSettingsScript.instance.fovField.value);
+        Assert.Equal(0.5f, MenuSettingsScript.instance.cc_brightnessSlider.value);
     }
 
     [Fact]

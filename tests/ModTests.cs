@@ -44,7 +44,9 @@ public class ModTests
         player.Send("click Join");
         server.WaitFor("Player joined: connId=1");
         player.WaitFor("Connected to the server.");
+        server.Send("call LobbyNetworkManagerScript.ServerChangeScene Game", "call LobbyNetworkManagerScript.ServerChangeScene Game", "call LobbyNetworkManagerScript.ServerChangeScene Game");
         server.WaitFor("Master register ok: 127.0.0.1:" + port, 30, 2);
+        Assert.DoesNotContain("Player left", server.Log);
         player.Send("quit");
         server.WaitFor("Player left: connId=1");
         Assert.True(server.Exits(10));
@@ -78,6 +80,18 @@ public class ModTests
     [Fact]
     public void GameplayFixesGuardsDoorsEscapesAndBots()
     {
+        using (Proc server = Proc.Player("-batchmode", "-port", Proc.FreePort().ToString(), "-MasterUrl", "http://127.0.0.1:" + Proc.FreePort(), "-PublicIP", "127.0.0.1"))
+        {
+            server.WaitFor("Server start requested.");
+            server.Send("call BotScript.get_netId");
+            string bot = server.WaitFor("BotScript.get_netId returned").Split(' ')[^1];
+            server.Send("call NetworkedGameManagerScript.HurtPlayer 130 " + bot, "call BotScript.get_NetworkBotHealth");
+            server.WaitFor("Bot died, 0 left.");
+            Assert.EndsWith(" returned 0", server.WaitFor("BotScript.get_NetworkBotHealth returned"));
+            System.Threading.Thread.Sleep(1500);
+            server.Send("call BotScript.get_netId");
+            server.WaitFor("no active BotScript");
+        }
         using Proc host = Host();
         host.WaitFor("GameplayFixes patched.");
         host.Send("call NavMeshObstacle.get_enabled", "call DoorScript.InteractWithDoor", "call NavMeshObstacle.get_enabled");
@@ -86,16 +100,6 @@ public class ModTests
         if (second.EndsWith("False")) host.Send("call DoorScript.InteractWithDoor");
         host.Send("call DoorScript.set_NetworkDoorHealth 0", "call NavMeshObstacle.get_enabled");
         Assert.EndsWith("False", host.WaitFor("NavMeshObstacle.get_enabled returned", times: 3));
-
-        host.Send("call BotScript.get_netId");
-        string bot = host.WaitFor("BotScript.get_netId returned").Split(' ')[^1];
-        host.Send("call NetworkedGameManagerScript.HurtPlayer 200 " + bot);
-        host.WaitFor("Bot died, 0 left.");
-        host.Send("call BotScript.get_netId");
-        Assert.EndsWith(bot, host.WaitFor("BotScript.get_netId returned", times: 2));
-        System.Threading.Thread.Sleep(1500);
-        host.Send("call BotScript.get_netId");
-        host.WaitFor("no active BotScript");
 
         host.WaitFor("Folders Remaining: 10/10");
         for (int i = 0; i < 7; i++) host.Send("call InteractScriptNet.StartInteraction");

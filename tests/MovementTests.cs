@@ -34,7 +34,9 @@ public class MovementTests
 
         Transform lift = Object.FindObjectOfType<ParentScript>().transform;
         player.transform.position = lift.position;
-        World.Step(3);
+        World.Step(2);
+        Assert.Same(lift, player.transform.parent);
+        World.Step();
         Assert.Same(lift, player.transform.parent);
         lift.position += new Vector3(0f, 5f, 0f);
         Assert.InRange(player.transform.position.y, 5f, 5.2f);

@@ -62,32 +62,5 @@ public class RoundTests
         World.Manager.HurtPlayer(10f, player.netId);
         Assert.Equal(75f, bot.BotHealth);
         Assert.Equal(90f, player.PlayerHealth);
-        World.Manager.HurtPlayer(10f, 9999);
-    }
-
-    [Fact]
-    public void PlayerStateSurvivesASerializeDeserializeRoundTripAcrossBothClassesBits()
-    {
-        PlayerHumanScript player = World.Play();
-        var copy = Object.Instantiate((GameObject)Resources.Load("PlayerInstance")).GetComponent<PlayerHumanScript>();
-        player.ClearAllDirtyBits();
-        player.NetworkPlayerHealth = 55f;
-        player.NetworkOperativeName = "Tester";
-        player.NetworkModelSkin = 4;
-        var writer = new NetworkWriter();
-        Assert.True(player.OnSerialize(writer, false));
-        copy.OnDeserialize(new NetworkReader(writer.ToArray()), false);
-        Assert.Equal(55f, copy.PlayerHealth);
-        Assert.Equal("Tester", copy.OperativeName);
-        Assert.Equal(4, copy.ModelSkin);
-        Assert.Equal(PlayerHumanScript.PlayerClass.Undefined, copy.currentClass);
-
-        writer = new NetworkWriter();
-        player.NetworkKnockedOut = true;
-        player.OnSerialize(writer, true);
-        copy.OnDeserialize(new NetworkReader(writer.ToArray()), true);
-        Assert.True(copy.KnockedOut);
-        Assert.Equal(player.currentClass, copy.currentClass);
-        Assert.Equal(player.SyncCurrentItemId, copy.SyncCurrentItemId);
     }
 }

@@ -37,5 +37,9 @@ public class MenuSettingsScript : MonoBehaviour
         VertexLit.isOn = SettingsManagerScript.vertexLit;
         AutoReload.isOn = SettingsManagerScript.AutoReload;
         ui_mode = SettingsManagerScript.UI_type;
+        cc_brightnessSlider.value = PlayerPrefs.GetFloat("colorcor_brightness", cc_brightnessSlider.value);
+        cc_contrastSlider.value = PlayerPrefs.GetFloat("colorcor_contrast", cc_contrastSlider.value);
+        cc_hueSlider.value = PlayerPrefs.GetFloat("colorcor_hue", cc_hueSlider.value);
+        cc_saturationSlider.value = PlayerPrefs.GetFloat("colorcor_satur", cc_saturationSlider.value);
     }
 }

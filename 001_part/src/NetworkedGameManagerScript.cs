@@ -141,7 +141,7 @@ public class NetworkedGameManagerScript : NetworkBehaviour
 
     void SetDocumentsAmount()
     {
-        DocumentsAmount = DocsAmount;
+        DocumentsAmount = FindObjectsOfType<InteractScriptNet>().Count(doc => doc.task == InteractScriptNet.InteractTask.DocumentPickup);
     }
 
     public void AddDocument()
@@ -195,7 +195,7 @@ public class NetworkedGameManagerScript : NetworkBehaviour
             return;
         }
         BotScript bot = target.GetComponent<BotScript>();
-        if (bot != null) { bot.BotHealth -= health; }
+        if (bot != null) { bot.NetworkBotHealth = bot.BotHealth - health; }
     }
 
     //Server: once the players are in the map, the round ends when no living human is left in it

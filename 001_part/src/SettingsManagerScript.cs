@@ -60,6 +60,17 @@ public class SettingsManagerScript : MonoBehaviour
         if (_instance == null)
         {
             _instance = this;
+            //Stored settings are read back, the current values stand for missing keys
+            FieldOfView = PlayerPrefs.GetFloat("player_fov", FieldOfView);
+            MouseSens = PlayerPrefs.GetFloat("player_mouse_sens", MouseSens);
+            MouseSmooth = PlayerPrefs.GetFloat("player_mouse_smooth", MouseSmooth);
+            maxVolume = PlayerPrefs.GetFloat("player_gameVolume", maxVolume);
+            colorAndBloom = PlayerPrefs.GetInt("player_colorcor", colorAndBloom ? 1 : 0) == 1;
+            motionBlur = PlayerPrefs.GetInt("player_blur", motionBlur ? 1 : 0) == 1;
+            ambOcclusion = PlayerPrefs.GetInt("player_ambO", ambOcclusion ? 1 : 0) == 1;
+            vertexLit = PlayerPrefs.GetInt("player_vertLit", vertexLit ? 1 : 0) == 1;
+            UI_type = PlayerPrefs.GetInt("player_typeUI", UI_type);
+            AutoReload = PlayerPrefs.GetInt("player_autoReload", AutoReload ? 1 : 0) == 1;
         }
         else
         {

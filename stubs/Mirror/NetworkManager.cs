@@ -140,6 +140,7 @@ namespace Mirror
             if (string.IsNullOrEmpty(newSceneName)) { Debug.LogError("ServerChangeScene empty scene name"); return; }
             networkSceneName = newSceneName;
             loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
+            NetworkServer.SetAllClientsNotReady();
             foreach (NetworkConnection conn in NetworkServer.connections.Values)
                 if (!conn.isLocal) transport.ServerSend(conn.connectionId, "scene " + newSceneName);
         }
@@ -150,7 +151,6 @@ namespace Mirror
             loadingSceneAsync = null;
             if (NetworkServer.active)
             {
-                NetworkServer.SetAllClientsNotReady();
                 NetworkServer.SpawnObjects();
                 OnServerSceneChanged(scene.name);
             }

@@ -198,7 +198,7 @@ namespace UnityEngine
             {
                 Bounds tb = trigger.bounds;
                 foreach (var (other, ob) in movers)
-                    if (tb.Intersects(ob) && !SameBody(trigger, other)) pairs.Add((trigger, other));
+                    if (tb.Intersects(ob) && (triggerPairs.Contains((trigger, other)) || !SameBody(trigger, other))) pairs.Add((trigger, other));
             }
             foreach (var (t, o) in pairs.Where(p => !triggerPairs.Contains(p))) TriggerMessage("OnTriggerEnter", t, o);
             foreach (var (t, o) in triggerPairs.Where(p => !pairs.Contains(p) && p.Item1 && p.Item2)) TriggerMessage("OnTriggerExit", t, o);
