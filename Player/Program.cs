@@ -2,8 +2,9 @@
 // through the BepInEx chainloader, loads scene 0 and runs frames in real time. Console lines: a key
 // or button name (or several joined by '+') presses it for one frame; "click <label>" clicks an
 // IMGUI button; "call <Type>.<Method> [args]" calls a public method on the first active component
-// of that type; "quit". One line is taken a frame. The IMGUI text screen is printed whenever it
-// changes, with the log.
+// of that type; "set <Type>.<field> <value>" sets a public field, static or on the first active
+// component of that type, as a menu control or the inspector would; "quit". One line is taken a
+// frame. The IMGUI text screen is printed whenever it changes, with the log.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -50,6 +51,7 @@ static class Program
             if (line == "quit") Application.Quit();
             else if (line.StartsWith("click ")) GUI.Click(line.Substring(6));
             else if (line.StartsWith("call ")) Call(line.Substring(5).Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            else if (line.StartsWith("set ")) Set(line.Substring(4).Split(' ', StringSplitOptions.RemoveEmptyEntries));
             else foreach (string key in line.Split('+')) Input.Press(key);
         }
         catch (Exception e)
@@ -75,9 +77,28 @@ static class Program
         int next = 1;
         object[] args = method.GetParameters().Select(p =>
             typeof(Component).IsAssignableFrom(p.ParameterType) ? UnityEngine.Object.FindObjectOfType(p.ParameterType)
-            : p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, words[next++], true)
-            : Convert.ChangeType(words[next++], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            : Parse(words[next++], p.ParameterType)).ToArray();
         object result = method.Invoke(method.IsStatic ? null : target, args);
         Console.WriteLine("> " + type.Name + "." + methodName + (method.ReturnType == typeof(void) ? " done" : " returned " + result));
     }
+
+    /// <summary>Sets a public field as a menu control bound to it or the inspector would: a static one on the type, else on the first active component.</summary>
+    static void Set(string[] words)
+    {
+        int dot = words.Length == 2 ? words[0].LastIndexOf('.') : -1;
+        if (dot < 1) throw new ArgumentException("usage: set <Type>.<field> <value>");
+        string typeName = words[0].Substring(0, dot), fieldName = words[0].Substring(dot + 1);
+        Type type = FindType(typeName) ?? throw new ArgumentException("no component type " + typeName);
+        FieldInfo field = type.GetField(fieldName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            ?? throw new ArgumentException("no public field " + fieldName + " on " + type.Name);
+        object target = field.IsStatic ? null : UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
+        field.SetValue(target, Parse(words[1], field.FieldType));
+        Console.WriteLine("> " + type.Name + "." + field.Name + " = " + field.GetValue(target));
+    }
+
+    /// <summary>A console word as a value of the type: an enum by name, a bool, a number or a string.</summary>
+    static object Parse(string word, Type type) =>
+        !type.IsEnum ? Convert.ChangeType(word, type, System.Globalization.CultureInfo.InvariantCulture)
+        : Enum.GetNames(type).FirstOrDefault(n => n.Equals(word, StringComparison.OrdinalIgnoreCase)) is string name ? Enum.Parse(type, name)
+        : throw new ArgumentException("no " + type.Name + " named " + word);
 }
