@@ -158,7 +158,6 @@ namespace Mirror
         }
 
         public static void SetClientReady(NetworkConnection conn) => conn.isReady = true;
-        public static void SetAllClientsNotReady() { foreach (NetworkConnection c in connections.Values) c.isReady = false; }
 
         public static void DestroyPlayerForConnection(NetworkConnection conn)
         {

@@ -140,9 +140,10 @@ namespace Mirror
             if (string.IsNullOrEmpty(newSceneName)) { Debug.LogError("ServerChangeScene empty scene name"); return; }
             networkSceneName = newSceneName;
             loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
-            NetworkServer.SetAllClientsNotReady();
+            // A client is not ready from the moment it is told; the host's own client loads with the
+            // server at the end of this frame and is readied there, so it stays ready.
             foreach (NetworkConnection conn in NetworkServer.connections.Values)
-                if (!conn.isLocal) transport.ServerSend(conn.connectionId, "scene " + newSceneName);
+                if (!conn.isLocal) { conn.isReady = false; transport.ServerSend(conn.connectionId, "scene " + newSceneName); }
         }
 
         void SceneLoaded(Scene scene, LoadSceneMode mode)
