@@ -17,6 +17,7 @@ namespace Mirror
         public static NetworkManager singleton;
         public static readonly List<Transform> startPositions = new List<Transform>();
         static int startPositionIndex;
+        readonly HashSet<NetworkConnection> toldToChangeScene = new HashSet<NetworkConnection>();
         public static string networkSceneName = "";
 
         public bool dontDestroyOnLoad = true;
@@ -140,10 +141,8 @@ namespace Mirror
             if (string.IsNullOrEmpty(newSceneName)) { Debug.LogError("ServerChangeScene empty scene name"); return; }
             networkSceneName = newSceneName;
             loadingSceneAsync = SceneManager.LoadSceneAsync(newSceneName);
-            // A client is not ready from the moment it is told; the host's own client loads with the
-            // server at the end of this frame and is readied there, so it stays ready.
             foreach (NetworkConnection conn in NetworkServer.connections.Values)
-                if (!conn.isLocal) { conn.isReady = false; transport.ServerSend(conn.connectionId, "scene " + newSceneName); }
+                if (!conn.isLocal) { toldToChangeScene.Add(conn); transport.ServerSend(conn.connectionId, "scene " + newSceneName); }
         }
 
         void SceneLoaded(Scene scene, LoadSceneMode mode)
@@ -152,6 +151,10 @@ namespace Mirror
             loadingSceneAsync = null;
             if (NetworkServer.active)
             {
+                // A client told to change scene is not ready until it answers; an answer that came
+                // before the server's own load ended stands. The host's own client is readied below.
+                foreach (NetworkConnection conn in toldToChangeScene) conn.isReady = false;
+                toldToChangeScene.Clear();
                 NetworkServer.SpawnObjects();
                 OnServerSceneChanged(scene.name);
             }
@@ -209,7 +212,7 @@ namespace Mirror
         void ServerData(int connectionId, string message)
         {
             if (!NetworkServer.connections.TryGetValue(connectionId, out NetworkConnection conn)) return;
-            if (message == "ready") OnServerReady(conn);
+            if (message == "ready") { toldToChangeScene.Remove(conn); OnServerReady(conn); }
             else if (message == "addplayer" && conn.identity == null) OnServerAddPlayer(conn, new AddPlayerMessage());
         }
 
