@@ -64,13 +64,22 @@ static class Program
         AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException) { return new Type[0]; } })
             .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
 
+    /// <summary>The type that "<Type>" or "<Type>#<n>" names, and its n-th active component in FindObjectsOfType order (#1, the default, is the first).</summary>
+    static Type FindType(string name, out UnityEngine.Object target)
+    {
+        string[] parts = name.Split('#');
+        Type type = FindType(parts[0]) ?? throw new ArgumentException("no component type " + parts[0]);
+        target = UnityEngine.Object.FindObjectsOfType(type).ElementAtOrDefault((parts.Length > 1 ? int.Parse(parts[1]) : 1) - 1);
+        return type;
+    }
+
     /// <summary>Calls a public method as a UI button wired in the editor would; a component parameter takes the first active one of its type.</summary>
     static void Call(string[] words)
     {
         int dot = words[0].LastIndexOf('.');
-        Type type = FindType(words[0].Substring(0, dot)) ?? throw new ArgumentException("no component type " + words[0].Substring(0, dot));
+        Type type = FindType(words[0].Substring(0, dot), out UnityEngine.Object target);
         string methodName = words[0].Substring(dot + 1);
-        UnityEngine.Object target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
+        if (target == null) throw new ArgumentException("no active " + type.Name);
         MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
             .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !typeof(Component).IsAssignableFrom(p.ParameterType)) == words.Length - 1)
             ?? throw new ArgumentException("no public method " + methodName + " taking " + (words.Length - 1) + " arguments");
@@ -82,16 +91,16 @@ static class Program
         Console.WriteLine("> " + type.Name + "." + methodName + (method.ReturnType == typeof(void) ? " done" : " returned " + result));
     }
 
-    /// <summary>Sets a public field as a menu control bound to it or the inspector would: a static one on the type, else on the first active component.</summary>
+    /// <summary>Sets a public field as a menu control bound to it or the inspector would: a static one on the type, else on the active component named.</summary>
     static void Set(string[] words)
     {
         int dot = words.Length == 2 ? words[0].LastIndexOf('.') : -1;
         if (dot < 1) throw new ArgumentException("usage: set <Type>.<field> <value>");
         string typeName = words[0].Substring(0, dot), fieldName = words[0].Substring(dot + 1);
-        Type type = FindType(typeName) ?? throw new ArgumentException("no component type " + typeName);
+        Type type = FindType(typeName, out UnityEngine.Object active);
         FieldInfo field = type.GetField(fieldName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
             ?? throw new ArgumentException("no public field " + fieldName + " on " + type.Name);
-        object target = field.IsStatic ? null : UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
+        object target = field.IsStatic ? null : active ?? throw new ArgumentException("no active " + type.Name);
         field.SetValue(target, Parse(words[1], field.FieldType));
         Console.WriteLine("> " + type.Name + "." + field.Name + " = " + field.GetValue(target));
     }

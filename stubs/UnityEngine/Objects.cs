@@ -64,6 +64,7 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindAll(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T)).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfType(Type type) => FindAll(type).ToArray();
 
         static IEnumerable<Object> FindAll(Type type)
         {
