@@ -62,6 +62,8 @@ public class ItemTests
         Assert.True(World.Field<GameObject>(player, "nightVisionGogglesMesh").activeSelf);
         player.CmdPlayerCreateProp("HelmetProp", player.netId);
         Assert.True(Vector3.Distance(GameObject.Find("HelmetProp(Clone)").transform.position, player.transform.position + player.transform.forward) < 0.01f);
+        player.CmdPlayerCreateProp("PlayerCorpse", player.netId);
+        Assert.Null(GameObject.Find("PlayerCorpse(Clone)"));
 
         PickupItemScript dropped = Spawn(1, 0, player.transform.position + new Vector3(0f, 2f, 0f));
         AudioClip collideSfx = World.Field<AudioClip[]>(dropped, "physCollideSfx").Single();

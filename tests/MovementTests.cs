@@ -69,11 +69,16 @@ public class MovementTests
 
         monster.NetworkPlayerHealth = 300f;
         PlayerMonsterScript.localPlayerAbility = 2;
-        typeof(PlayerMonsterScript).GetField("SpecialAbilityTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(monster, 0f);
+        var abilityTimer = typeof(PlayerMonsterScript).GetField("SpecialAbilityTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        abilityTimer.SetValue(monster, 0f);
         Input.Press("Mouse1");
         World.Step();
         Assert.Equal(450f, monster.PlayerHealth);
         Assert.Contains("BERSERK", GUI.ScreenText);
+        abilityTimer.SetValue(monster, 0f);
+        Input.Press("Mouse1");
+        World.Step();
+        Assert.Equal(450f, monster.PlayerHealth);
 
         World.Manager.HurtPlayer(500f, monster.netId);
         Assert.True(monster.DeathBooleanOnce);

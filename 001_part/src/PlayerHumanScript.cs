@@ -309,7 +309,11 @@ public class PlayerHumanScript : PlayerScript
 	[Command]
 	public void CmdPlayerCreateProp(string path, uint playerid)
 	{
-		CallRpcPlayerCreateProp(path, playerid);
+		// Only a prop in the Resources root is relayed, since every client instantiates the path.
+		if (path.IndexOf('/') < 0 && path.EndsWith("Prop"))
+		{
+			CallRpcPlayerCreateProp(path, playerid);
+		}
 	}
 
 	[ClientRpc]
@@ -597,6 +601,10 @@ public class PlayerHumanScript : PlayerScript
 				{
 					num = 3;
 				}
+				if (num == 3 && !NetworkedGameManagerScript._instance.PerkInfo[3])
+				{
+					num = 4;
+				}
 				if (num == 4 && !NetworkedGameManagerScript._instance.PerkInfo[4])
 				{
 					num = 5;
@@ -706,7 +714,7 @@ public class PlayerHumanScript : PlayerScript
 	[Command]
 	public void CmdSpawnThrowable(Vector3 rot, int drop, int id)
 	{
-		GameObject gameObject = new GameObject();
+		GameObject gameObject = null;
 		switch (id)
 		{
 		case 0:

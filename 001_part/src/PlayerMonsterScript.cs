@@ -19,6 +19,7 @@ public class PlayerMonsterScript : PlayerScript
     private float SpecialAbilityTimer;
     public static int localPlayerAbility;
     private float BerserkTimer;
+    private float NextBerserkHealTime;
     public float CorruptedDamage = 15f;
     private const float BerserkHealAmount = 150f;
 
@@ -146,9 +147,14 @@ public class PlayerMonsterScript : PlayerScript
     [Command]
     private void CmdHurtSelf(float dmg)
     {
-        if (float.IsNaN(dmg) || float.IsInfinity(dmg) || dmg < -BerserkHealAmount)
+        // A heal is the berserk ability, so the server holds it to the ability's cooldown.
+        if (float.IsNaN(dmg) || float.IsInfinity(dmg) || dmg < -BerserkHealAmount || (dmg < 0f && Time.time < NextBerserkHealTime))
         {
             return;
+        }
+        if (dmg < 0f)
+        {
+            NextBerserkHealTime = Time.time + interval_berserk;
         }
         PlayerHealth = PlayerHealth - dmg;
     }

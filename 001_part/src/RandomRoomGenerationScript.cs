@@ -247,9 +247,8 @@ public class RandomRoomGenerationScript : NetworkBehaviour
             }
             else
             {
-                // Random.Range is evaluated again on every loop test, so the bound changes between
-                // passes.
-                for (int i = 0; i < Random.Range(8, 16); i++)
+                // One draw of 8 to 15 corpses.
+                for (int i = 0, corpses = Random.Range(8, 16); i < corpses; i++)
                 {
                     Transform randSpawn = randSpawns[Random.Range(0, randSpawns.Length)].transform;
                     RpcCreateCorpse(randSpawn.position);
@@ -318,15 +317,15 @@ public class RandomRoomGenerationScript : NetworkBehaviour
 
     void GenerateBrickEnd(Transform point)
     {
-        RpcCreateBrickEnd(point.position, point.rotation.eulerAngles.y);
+        RpcCreateBrickEnd(point.position, point.rotation.eulerAngles.y, GetGenInt(possibleEnds.Length));
     }
 
     [ClientRpc]
-    void RpcCreateBrickEnd(Vector3 pos, float yrot)
+    void RpcCreateBrickEnd(Vector3 pos, float yrot, int end)
     {
-        // Draws from the shared cursor on each client, so it depends on every peer having made the
-        // same earlier GetGenInt calls.
-        GameObject genRoom = Instantiate(possibleEnds[GetGenInt(possibleEnds.Length)]);
+        // The end prefab is drawn where the generation loop runs and sent along, so every client
+        // places the same one whatever its own cursor holds.
+        GameObject genRoom = Instantiate(possibleEnds[end]);
         genRoom.transform.position = new Vector3(pos.x, pos.y, pos.z);
         genRoom.transform.rotation = Quaternion.Euler(0f, yrot, 0f);
     }

@@ -12,9 +12,14 @@ public class ScreenshotCamera : MonoBehaviour
             {
                 System.IO.Directory.CreateDirectory(folderPath);
             }
-            // Names the file by counting the files already there, so deleting or adding files can
-            // lead to an existing name being reused.
-            ScreenCapture.CaptureScreenshot(folderPath + $"/screenshot{System.IO.Directory.GetFiles(folderPath).Length + 1}.png", 1);
+            // Names the file by counting the files already there, then skips names still in use
+            // (after a deletion), so no earlier screenshot is overwritten.
+            int number = System.IO.Directory.GetFiles(folderPath).Length + 1;
+            while (System.IO.File.Exists(folderPath + $"/screenshot{number}.png"))
+            {
+                number++;
+            }
+            ScreenCapture.CaptureScreenshot(folderPath + $"/screenshot{number}.png", 1);
         }
     }
 }
