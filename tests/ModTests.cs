@@ -27,10 +27,17 @@ public class ModTests
     [Fact]
     public void MasterLinkRegistersTheServerAndThePlayerJoinsItFromTheBrowser()
     {
-        int masterPort = Proc.FreePort(), port = Proc.FreePort();
+        int masterPort = Proc.FreePort(), port = Proc.FreePort(), hostMasterPort = Proc.FreePort();
         string master = "http://127.0.0.1:" + masterPort;
         using Proc masterServer = Proc.Master(masterPort);
         masterServer.WaitFor("listening");
+        using Proc hostMaster = Proc.Master(hostMasterPort);
+        using Proc host = Proc.Player("-MasterUrl", "http://127.0.0.1:" + hostMasterPort, "-PublicIP", "127.0.0.1");
+        host.WaitFor("MAIN MENU");
+        host.Send("call LobbyNetworkManagerScript.StartHost");
+        host.WaitFor("Master register ok: 127.0.0.1:7777");
+        host.Send("call LobbyNetworkManagerScript.DisconnectFromGame");
+        var hostStopped = System.Diagnostics.Stopwatch.StartNew();
         using Proc server = Proc.Player("-batchmode", "-port", port.ToString(), "-MasterUrl", master, "-PublicIP", "127.0.0.1", "-ServerName", "Night Shift");
         server.WaitFor("Master register ok: 127.0.0.1:" + port);
         using Proc player = Proc.Player("-MasterUrl", master);
@@ -50,6 +57,11 @@ public class ModTests
         player.Send("quit");
         server.WaitFor("Player left: connId=1");
         Assert.True(server.Exits(10));
+
+        System.Threading.Thread.Sleep(System.Math.Max(0, 23000 - (int)hostStopped.ElapsedMilliseconds));
+        Assert.Single(host.Log.Split('\n'), l => l.Contains("Master register ok"));
+        host.Send("call LobbyNetworkManagerScript.StartHost");
+        host.WaitFor("Master register ok: 127.0.0.1:7777", times: 2);
     }
 
     static Proc Host()
@@ -80,17 +92,29 @@ public class ModTests
     [Fact]
     public void GameplayFixesGuardsDoorsEscapesAndBots()
     {
-        using (Proc server = Proc.Player("-batchmode", "-port", Proc.FreePort().ToString(), "-MasterUrl", "http://127.0.0.1:" + Proc.FreePort(), "-PublicIP", "127.0.0.1"))
+        int port = Proc.FreePort();
+        string master = "http://127.0.0.1:" + Proc.FreePort();
+        using (Proc server = Proc.Player("-batchmode", "-port", port.ToString(), "-MasterUrl", master, "-PublicIP", "127.0.0.1"))
         {
             server.WaitFor("Server start requested.");
             server.Send("call BotScript.get_netId");
             string bot = server.WaitFor("BotScript.get_netId returned").Split(' ')[^1];
-            server.Send("call NetworkedGameManagerScript.HurtPlayer 130 " + bot, "call BotScript.get_NetworkBotHealth");
+            server.Send("call NetworkedGameManagerScript.HurtPlayer 130 " + bot, "call BotScript.get_NetworkBotHealth", "call NetworkedGameManagerScript.HurtPlayer 10 " + bot);
             server.WaitFor("Bot died, 0 left.");
             Assert.EndsWith(" returned 0", server.WaitFor("BotScript.get_NetworkBotHealth returned"));
             System.Threading.Thread.Sleep(1500);
+            Assert.DoesNotContain("-1 left", server.Log);
             server.Send("call BotScript.get_netId");
             server.WaitFor("no active BotScript");
+
+            using Proc player = Proc.Player("-MasterUrl", master);
+            player.WaitFor("MAIN MENU");
+            player.Send("set TelepathyTransport.port " + port, "call LobbyNetworkManagerScript.StartClient");
+            server.WaitFor("Player joined: connId=1");
+            server.Send("call LobbyPlayerScript.CmdChangeReadyState true");
+            server.WaitFor("end random generation coroutine", times: 3);
+            server.Send("call NavMeshObstacle.get_enabled", "call DoorScript.InteractWithDoor", "call NavMeshObstacle.get_enabled");
+            Assert.NotEqual(server.WaitFor("NavMeshObstacle.get_enabled returned"), server.WaitFor("NavMeshObstacle.get_enabled returned", times: 2));
         }
         using Proc host = Host();
         host.WaitFor("GameplayFixes patched.");
@@ -120,8 +144,7 @@ public class ModRuleTests
     public void AfterARestartAConnectionWithoutAPlayerIsReadiedAndGivenOne()
     {
         World.Host();
-        var plugin = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(System.AppContext.BaseDirectory, "BepInEx", "plugins", "AutoRestartMatch.dll")).GetType("AutoRestartMatch");
-        var restart = (UnityEngine.MonoBehaviour)new UnityEngine.GameObject("Plugin").AddComponent(plugin);
+        var restart = AutoRestartMatch(out System.Type plugin);
         Mirror.NetworkConnection conn = Mirror.NetworkServer.connections[0];
         Mirror.NetworkServer.Destroy(conn.identity.gameObject);
         conn.isReady = false;
@@ -131,6 +154,34 @@ public class ModRuleTests
         Assert.True(conn.isReady);
         Assert.NotNull(conn.identity);
         Assert.True(conn.identity.GetComponent<LobbyPlayerScript>().isLocalPlayer);
+    }
+
+    static UnityEngine.MonoBehaviour AutoRestartMatch(out System.Type plugin)
+    {
+        plugin = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(System.AppContext.BaseDirectory, "BepInEx", "plugins", "AutoRestartMatch.dll")).GetType("AutoRestartMatch");
+        return (UnityEngine.MonoBehaviour)new UnityEngine.GameObject("Plugin").AddComponent(plugin);
+    }
+
+    [Fact]
+    public void AutoRestartMatchQuitsOnlyWhenEveryoneHasLeftAlsoAfterARestartWithSceneAssetPaths()
+    {
+        World.Host();
+        Mirror.NetworkManager manager = Mirror.NetworkManager.singleton;
+        manager.offlineScene = "Assets/Scenes/Menu.unity";
+        manager.onlineScene = "Assets/Scenes/Game.unity";
+        AutoRestartMatch(out _);
+        Mirror.NetworkConnection conn = Mirror.NetworkServer.connections[0];
+        World.Step(30);
+        conn.isReady = false;
+        World.Step(30);
+        Assert.False(UnityEngine.EngineLoop.QuitRequested);
+        conn.isReady = true;
+        manager.ServerChangeScene("WinScreen");
+        World.Step(1300);
+        Assert.Equal("Game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Mirror.NetworkServer.connections.Remove(0);
+        World.Step(30);
+        Assert.True(UnityEngine.EngineLoop.QuitRequested);
     }
 
     [Fact]

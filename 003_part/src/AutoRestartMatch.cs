@@ -114,7 +114,9 @@ public class AutoRestartMatch : BaseUnityPlugin
                         // The comparison is exact and case-sensitive, unlike the case-insensitive
                         // check that chose a double trip, so a name differing only in case waits
                         // the full 20s before going on.
-                        while ((SceneManager.GetActiveScene().name ?? string.Empty) != offline && waitOffline < 20f)
+                        // The scene field may hold an asset path; the active scene reports its
+                        // short name.
+                        while ((SceneManager.GetActiveScene().name ?? string.Empty) != System.IO.Path.GetFileNameWithoutExtension(offline) && waitOffline < 20f)
                         {
                             waitOffline += Time.unscaledDeltaTime;
                             yield return null;
@@ -133,7 +135,7 @@ public class AutoRestartMatch : BaseUnityPlugin
                     // Wait until arrived back to online (max ~30s to account for async)
                     float waitOnline = 0f;
                     // Waits up to 30s; on timeout it still logs completion and clears the flags.
-                    while ((SceneManager.GetActiveScene().name ?? string.Empty) != onlineScene && waitOnline < 30f)
+                    while ((SceneManager.GetActiveScene().name ?? string.Empty) != System.IO.Path.GetFileNameWithoutExtension(onlineScene) && waitOnline < 30f)
                     {
                         waitOnline += Time.unscaledDeltaTime;
                         yield return null;
@@ -155,7 +157,9 @@ public class AutoRestartMatch : BaseUnityPlugin
             _winSeenAt = -1f;
             // Cleared so that a round only counts as having had players once someone readies after
             // the reload; otherwise an empty lobby right after a restart would quit the process.
+            // The seen ids go too, so a connection already ready again counts as joining the new round.
             _hadPlayersThisRound = false;
+            _prevConnIds.Clear();
         }
 
         // Post-restart: force-ready any connections and invoke AddPlayer if needed
@@ -208,7 +212,10 @@ public class AutoRestartMatch : BaseUnityPlugin
                         }
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    Logger.LogWarning($"PostRestart: adding a player failed (connId={kv.Key}): {(ex.InnerException ?? ex).Message}");
+                }
             }
         }
         catch { }
@@ -329,8 +336,8 @@ public class AutoRestartMatch : BaseUnityPlugin
 
     private void TrackConnections()
     {
-        // Only ready connections count, so a client that is connected but not yet ready is neither
-        // a join nor keeps the process alive.
+        // Only ready connections count as joins and leaves; a client that is connected but not
+        // ready (as during a scene change) still keeps the process alive.
         var current = new HashSet<int>();
         try
         {
@@ -364,7 +371,7 @@ public class AutoRestartMatch : BaseUnityPlugin
         }
 
         // Detect end-of-round when all players leave
-        if (_hadPlayersThisRound && current.Count == 0 && !_restarting)
+        if (_hadPlayersThisRound && NetworkServer.connections.Count == 0 && !_restarting)
         {
             // Also blocks the win-screen restart, which checks this flag, so the quit is not raced
             // by a scene change.

@@ -479,8 +479,9 @@ public class GameplayFixesPlugin : BaseUnityPlugin
         Instance = this;
         var go = new GameObject("GameplayFixesRunner");
         UnityEngine.Object.DontDestroyOnLoad(go);
-        // HideAndDontSave keeps the runner out of the hierarchy and out of saved scenes.
-        go.hideFlags = HideFlags.HideAndDontSave;
+        // HideInHierarchy keeps the runner out of the hierarchy; a DontSave flag would also hide
+        // it from FindObjectOfType, which is how the patches reach it.
+        go.hideFlags = HideFlags.HideInHierarchy;
         go.AddComponent<FixesRunner>();
 
         _harmony = new Harmony("Zenvato.GameplayFixes");
@@ -699,7 +700,7 @@ static class Patch_Bot_OnBotHealthChange
                     try
                     {
                         var manager = UnityEngine.Object.FindObjectOfType<BotManagerScript>();
-                        if (manager != null) manager.BotDied();
+                        if (manager != null && Patch_Bot_SetNetworkBotHealth.ReportedBots.Add(go.GetInstanceID())) manager.BotDied();
                     }
                     catch { }
                     if (NetworkServer.active)
@@ -721,6 +722,10 @@ static class Patch_Bot_SetNetworkBotHealth
         if (t == null) return null;
         return AccessTools.PropertySetter(t, "NetworkBotHealth");
     }
+
+    // Bots already reported dead: the setter, the hook and HurtPlayer each see the same death, and
+    // further hits during the destroy delay set the health to zero again.
+    internal static readonly System.Collections.Generic.HashSet<int> ReportedBots = new System.Collections.Generic.HashSet<int>();
 
     static void Prefix(ref float __0)
     {
@@ -787,7 +792,7 @@ static class Patch_Bot_SetNetworkBotHealth
             try
             {
                 var manager = UnityEngine.Object.FindObjectOfType<BotManagerScript>();
-                if (manager != null) manager.BotDied();
+                if (manager != null && ReportedBots.Add(go.GetInstanceID())) manager.BotDied();
             }
             catch { }
         }
@@ -895,7 +900,7 @@ static class Patch_Door_Start
             try { isOpened = Traverse.Create(__instance).Field("isOpened").GetValue<bool>(); } catch {}
             try { hp = Traverse.Create(__instance).Field("DoorHealth").GetValue<float>(); } catch {}
             // The obstacle is on only for a closed door that still has health. This sets the state
-            // once at Start; nothing shown here updates it later.
+            // at Start; the patches on the door's SyncVar setters update it later.
             bool shouldEnable = (!isOpened && hp > 0f);
             agent.enabled = shouldEnable;
         }

@@ -125,9 +125,9 @@ public class MasterLinkPlugin : BaseUnityPlugin
 				if (prop != null)
 				{
 					object val = prop.GetValue(Transport.activeTransport, null);
-					if (val is int)
+					if (val is int || val is ushort)
 					{
-						int p = (int)val;
+						int p = Convert.ToInt32(val);
 						if (p > 0) _port = p;
 					}
 				}
@@ -137,9 +137,9 @@ public class MasterLinkPlugin : BaseUnityPlugin
 					if (field != null)
 					{
 						object val = field.GetValue(Transport.activeTransport);
-						if (val is int)
+						if (val is int || val is ushort)
 						{
-							int p = (int)val;
+							int p = Convert.ToInt32(val);
 							if (p > 0) _port = p;
 						}
 					}
@@ -157,6 +157,13 @@ public class MasterLinkPlugin : BaseUnityPlugin
 		while (true)
 		{
 			yield return wait;
+			// A stopped server is no longer advertised; Update starts registration again when a
+			// server starts.
+			if (!NetworkServer.active)
+			{
+				_registrationStarted = false;
+				yield break;
+			}
 			// Yielding the nested enumerator runs one registration to completion before the next
 			// wait, so heartbeats never overlap; each cycle is 20 seconds plus the request time.
 			yield return RegisterOnce();

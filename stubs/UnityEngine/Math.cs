@@ -192,7 +192,7 @@ namespace UnityEngine
 
     public enum Space { World, Self }
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
     public enum CursorLockMode { None, Locked, Confined }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
     public enum KeyCode

@@ -70,7 +70,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in EngineLoop.World.ToArray())
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy || (go.hideFlags & HideFlags.DontSave) != 0) continue;
                 if (type == typeof(GameObject)) { yield return go; continue; }
                 foreach (Component c in go.components.ToArray())
                     if (type.IsInstanceOfType(c) && c) yield return c;

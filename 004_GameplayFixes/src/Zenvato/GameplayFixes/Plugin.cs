@@ -15,10 +15,11 @@ namespace Zenvato.GameplayFixes
             var doorType = AccessTools.TypeByName("DoorScript");
             // Returning null when the type is absent leaves this patch without a target method.
             if (doorType == null) return null;
-            return AccessTools.Method(doorType, "OnIsOpenedChange", new Type[] { typeof(bool) });
+            // The setter runs on the server too, where SyncVar hooks never fire.
+            return AccessTools.PropertySetter(doorType, "NetworkisOpened");
         }
 
-        static void Postfix(object __instance, bool change)
+        static void Postfix(object __instance, [HarmonyArgument(0)] bool change)
         {
             try
             {
@@ -50,10 +51,10 @@ namespace Zenvato.GameplayFixes
         {
             var doorType = AccessTools.TypeByName("DoorScript");
             if (doorType == null) return null;
-            return AccessTools.Method(doorType, "OnDoorHealthChange", new Type[] { typeof(float) });
+            return AccessTools.PropertySetter(doorType, "NetworkDoorHealth");
         }
 
-        static void Postfix(object __instance, float change)
+        static void Postfix(object __instance, [HarmonyArgument(0)] float change)
         {
             try
             {
