@@ -218,11 +218,11 @@ public class LobbyNetworkManagerScript : NetworkManager
     //Server only
     public void PlayersReadyClear()
     {
-        foreach(LobbyPlayerScript line in FindObjectsOfType<LobbyPlayerScript>())
+        foreach(LobbyPlayerScript lp in FindObjectsOfType<LobbyPlayerScript>())
         {
             // Writing the Network-prefixed setter marks the SyncVar dirty so clients see the
             // reset.
-            line.NetworkReadyToBegin = false;
+            lp.NetworkReadyToBegin = false;
         }
     }
 }

@@ -115,8 +115,7 @@ public class PlayerHumanScript : PlayerScript
 		NetworkModelSkin = change;
 		if (change != -1)
 		{
-			SkinnedMeshRenderer[] array = materialHead;
-			foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
+			foreach (SkinnedMeshRenderer skinnedMeshRenderer in materialHead)
 			{
 				skinnedMeshRenderer.gameObject.SetActive(false);
 			}
@@ -168,11 +167,11 @@ public class PlayerHumanScript : PlayerScript
 
 	private void InvokeUpdateTexture()
 	{
-		Texture value = (Texture)Resources.LoadAll(RevealTexturePathByModel(ModelSkin))[TextureSkin];
-		Debug.Log(string.Concat(value, "/", ModelSkin, "/", TextureSkin));
-		if ((bool)tempMatrlHead)
+		Texture skin = (Texture)Resources.LoadAll(RevealTexturePathByModel(ModelSkin))[TextureSkin];
+		Debug.Log(string.Concat(skin, "/", ModelSkin, "/", TextureSkin));
+		if (tempMatrlHead)
 		{
-			tempMatrlHead.SetTexture("_MainTex", value);
+			tempMatrlHead.SetTexture("_MainTex", skin);
 		}
 	}
 
@@ -222,15 +221,15 @@ public class PlayerHumanScript : PlayerScript
 
 	public override void ApplyHealthChange(float change)
 	{
-		float playerHealth = PlayerHealth - change;
+		float amount = PlayerHealth - change;
 		Debug.Log("PlayerHumanScript OnPlayerHealthChange");
 		base.ApplyHealthChange(change);
-		if (playerHealth > 5f)
+		if (amount > 5f)
 		{
 			if (freelookscr != null && AdrenalinePump <= 0f && NetworkedGameManagerScript._instance.gamemod != NetworkedGameManagerScript.GameModificator.NoStun && ModelSkin != 5)
 			{
-				freelookscr.HurtSwayAdd(playerHealth);
-				freelookscr.AddShock(playerHealth / 40f);
+				freelookscr.HurtSwayAdd(amount);
+				freelookscr.AddShock(amount / 40f);
 			}
 			CustomAudioSourceScript.PlayClipAtPoint((AudioClip)Resources.Load("PlayerSounds/monsterhit" + UnityEngine.Random.Range(1, 6)), base.transform.position, 0.7f);
 			if (change < 20f && helmetObj.activeInHierarchy && ModelSkin != 6)
@@ -245,16 +244,16 @@ public class PlayerHumanScript : PlayerScript
 				}
 				HelmetFlyOff();
 			}
-			hurtSwayVector += new Vector3(UnityEngine.Random.Range((0f - playerHealth) / 2f, playerHealth / 2f), UnityEngine.Random.Range((0f - playerHealth) / 2f, playerHealth / 2f), UnityEngine.Random.Range((0f - playerHealth) / 2f, playerHealth / 2f));
+			hurtSwayVector += new Vector3(UnityEngine.Random.Range(-amount / 2f, amount / 2f), UnityEngine.Random.Range(-amount / 2f, amount / 2f), UnityEngine.Random.Range(-amount / 2f, amount / 2f));
 			if (change < PlayerLowestHealthLocal)
 			{
 				PlayerLowestHealthLocal = change;
 			}
-			if ((bool)tempMatrlBody && (bool)tempMatrlHead)
+			if (tempMatrlBody && tempMatrlHead)
 			{
-				Texture value = (Texture)Resources.Load("DetailMasks/BloodMask" + (int)Mathf.Clamp((100f - PlayerLowestHealthLocal) / 100f * 5f, 1f, 5f));
-				tempMatrlBody.SetTexture("_DecalTex", value);
-				tempMatrlHead.SetTexture("_DecalTex", value);
+				Texture bloodMask = (Texture)Resources.Load("DetailMasks/BloodMask" + (int)Mathf.Clamp((100f - PlayerLowestHealthLocal) / 100f * 5f, 1f, 5f));
+				tempMatrlBody.SetTexture("_DecalTex", bloodMask);
+				tempMatrlHead.SetTexture("_DecalTex", bloodMask);
 			}
 		}
 		if (base.isLocalPlayer)
@@ -301,9 +300,9 @@ public class PlayerHumanScript : PlayerScript
 
 	private void CreatePlayerCorpse()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate((GameObject)Resources.Load("PlayerCorpse"));
-		gameObject.transform.position = base.transform.position;
-		gameObject.transform.rotation = base.transform.rotation;
+		GameObject corpse = UnityEngine.Object.Instantiate((GameObject)Resources.Load("PlayerCorpse"));
+		corpse.transform.position = base.transform.position;
+		corpse.transform.rotation = base.transform.rotation;
 	}
 
 	[Command]
@@ -319,10 +318,10 @@ public class PlayerHumanScript : PlayerScript
 	[ClientRpc]
 	private void RpcPlayerCreateProp(string path, uint playerid)
 	{
-		GameObject obj = UnityEngine.Object.Instantiate((GameObject)Resources.Load(path));
-		Transform transform = NetworkIdentity.spawned[playerid].transform;
-		obj.transform.position = transform.position + transform.forward;
-		obj.transform.rotation = transform.rotation;
+		GameObject prop = UnityEngine.Object.Instantiate((GameObject)Resources.Load(path));
+		Transform player = NetworkIdentity.spawned[playerid].transform;
+		prop.transform.position = player.position + player.forward;
+		prop.transform.rotation = player.rotation;
 	}
 
 	public override void pl_destroy()
@@ -348,7 +347,7 @@ public class PlayerHumanScript : PlayerScript
 	{
 		WeaponScript weaponScript = wpnmgr.getCurrentWeaponScript();
 		Debug.Log(weaponScript);
-		if ((bool)weaponScript && weaponScript.Reloadable)
+		if (weaponScript && weaponScript.Reloadable)
 		{
 			GameCanvasScript._instance.SwitchQTEScreen(1);
 			MentalMeltdown = true;
@@ -376,7 +375,7 @@ public class PlayerHumanScript : PlayerScript
 	{
 		while (true)
 		{
-			if (PlayerHealth < (float)lowhealthpoint && PlayerHealth > 0f && ModelSkin != 3)
+			if (PlayerHealth < lowhealthpoint && PlayerHealth > 0f && ModelSkin != 3)
 			{
 				CallRpcPlayerLowHealthMoanPlay(base.netId);
 			}
@@ -400,21 +399,20 @@ public class PlayerHumanScript : PlayerScript
 		wpnmgr.HelmetFlashlightEquiped = false;
 		wpnmgr.HelmetFlashlight.SetActive(false);
 		helmetObj.SetActive(false);
-		Vector3 vector = new Vector3(UnityEngine.Random.Range(0, -180), UnityEngine.Random.Range(0, 359), UnityEngine.Random.Range(0, 359));
-		GameObject gameObject = UnityEngine.Object.Instantiate((GameObject)Resources.Load("HelmetProp"), base.transform.position + Vector3.up * 0.6f, Quaternion.Euler(vector));
-		gameObject.GetComponent<Rigidbody>().AddForce(Quaternion.Euler(vector) * Vector3.forward * 265f, ForceMode.Impulse);
-		gameObject.GetComponent<Rigidbody>().AddTorque(vector * 135f, ForceMode.Impulse);
+		Vector3 angles = new Vector3(UnityEngine.Random.Range(0, -180), UnityEngine.Random.Range(0, 359), UnityEngine.Random.Range(0, 359));
+		GameObject helmet = UnityEngine.Object.Instantiate((GameObject)Resources.Load("HelmetProp"), base.transform.position + Vector3.up * 0.6f, Quaternion.Euler(angles));
+		helmet.GetComponent<Rigidbody>().AddForce(Quaternion.Euler(angles) * Vector3.forward * 265f, ForceMode.Impulse);
+		helmet.GetComponent<Rigidbody>().AddTorque(angles * 135f, ForceMode.Impulse);
 	}
 
 	[Command]
 	private void CmdLoseInventory(int[] wpns)
 	{
-		int[] array = wpns;
-		foreach (int num in array)
+		foreach (int itemId in wpns)
 		{
-			if (num != 0)
+			if (itemId != 0)
 			{
-				DropSpecificItem(num, Quaternion.LookRotation(UnityEngine.Random.onUnitSphere).eulerAngles, 0);
+				DropSpecificItem(itemId, Quaternion.LookRotation(UnityEngine.Random.onUnitSphere).eulerAngles, 0);
 			}
 		}
 	}
@@ -433,15 +431,15 @@ public class PlayerHumanScript : PlayerScript
 		{
 			return;
 		}
-		int num = UnityEngine.Object.FindObjectsOfType<LobbyPlayerScript>().Length;
+		int playerCount = UnityEngine.Object.FindObjectsOfType<LobbyPlayerScript>().Length;
 		if (NetworkedGameManagerScript._instance.RandomSpawns)
 		{
 			wpnmgr.PresetWeaponAdd(16, 6, 1);
 		}
 		if (NetworkedGameManagerScript._instance.RandomItems)
 		{
-			int num2 = UnityEngine.Random.Range(1, 5);
-			for (int j = 0; j < num2; j++)
+			int itemCount = UnityEngine.Random.Range(1, 5);
+			for (int j = 0; j < itemCount; j++)
 			{
 				wpnmgr.PresetWeaponAdd(UnityEngine.Random.Range(1, IdItemObjects.Length), j, UnityEngine.Random.Range(1, 5));
 			}
@@ -455,11 +453,11 @@ public class PlayerHumanScript : PlayerScript
 				wpnmgr.PresetWeaponAdd(2, 1, 1);
 				if (!SettingsManagerScript.RevolverForRecon)
 				{
-					wpnmgr.PresetWeaponAdd(3, 2, 110 / num);
+					wpnmgr.PresetWeaponAdd(3, 2, 110 / playerCount);
 				}
 				else
 				{
-					wpnmgr.PresetWeaponAdd(17, 2, 70 / num);
+					wpnmgr.PresetWeaponAdd(17, 2, 70 / playerCount);
 				}
 				wpnmgr.PresetWeaponAdd(16, 3, 1);
 				wpnmgr.PresetWeaponAdd(22, 4, 4);
@@ -467,33 +465,33 @@ public class PlayerHumanScript : PlayerScript
 			case PlayerClass.Assault:
 				if (!SettingsManagerScript.RiflemanLMG)
 				{
-					wpnmgr.PresetWeaponAdd(4, 0, 420 / num);
+					wpnmgr.PresetWeaponAdd(4, 0, 420 / playerCount);
 				}
 				else
 				{
-					wpnmgr.PresetWeaponAdd(19, 0, 420 / num);
+					wpnmgr.PresetWeaponAdd(19, 0, 420 / playerCount);
 				}
-				wpnmgr.PresetWeaponAdd(3, 1, 180 / num);
+				wpnmgr.PresetWeaponAdd(3, 1, 180 / playerCount);
 				wpnmgr.PresetWeaponAdd(6, 2, 1);
 				break;
 			case PlayerClass.Medic:
 				wpnmgr.PresetWeaponAdd(5, 0, 1);
 				if (!SettingsManagerScript.FirstAidsForMedic)
 				{
-					wpnmgr.PresetWeaponAdd(6, 1, num * 2);
+					wpnmgr.PresetWeaponAdd(6, 1, playerCount * 2);
 				}
 				else
 				{
-					wpnmgr.PresetWeaponAdd(15, 1, num * 2);
+					wpnmgr.PresetWeaponAdd(15, 1, playerCount * 2);
 				}
-				wpnmgr.PresetWeaponAdd(9, 2, num);
+				wpnmgr.PresetWeaponAdd(9, 2, playerCount);
 				if (!SettingsManagerScript.MedicShotgunDB)
 				{
-					wpnmgr.PresetWeaponAdd(8, 3, 64 / num);
+					wpnmgr.PresetWeaponAdd(8, 3, 64 / playerCount);
 				}
 				else
 				{
-					wpnmgr.PresetWeaponAdd(21, 3, 72 / num);
+					wpnmgr.PresetWeaponAdd(21, 3, 72 / playerCount);
 				}
 				break;
 			case PlayerClass.Commando:
@@ -516,8 +514,7 @@ public class PlayerHumanScript : PlayerScript
 		{
 			spookster.SetActive(true);
 			CallCmdHumanPlayerReady((int)SettingsManagerScript.selectedPlayerModel, SettingsManagerScript.Sunglasses, (int)SettingsManagerScript.selectedPlayerClass);
-			SkinnedMeshRenderer[] array = meshes;
-			foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
+			foreach (SkinnedMeshRenderer skinnedMeshRenderer in meshes)
 			{
 				skinnedMeshRenderer.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
 			}
@@ -535,12 +532,11 @@ public class PlayerHumanScript : PlayerScript
 			OnSyncCurrentItemIdChange(SyncCurrentItemId);
 		}
 		OnNightVisionGogglesEquipedChange(change: false);
-		GameObject[] iD = IdItemObjects;
-		foreach (GameObject gameObject in iD)
+		foreach (GameObject itemObject in IdItemObjects)
 		{
-			if (gameObject != null)
+			if (itemObject != null)
 			{
-				gameObject.SetActive(false);
+				itemObject.SetActive(false);
 			}
 		}
 	}
@@ -586,35 +582,35 @@ public class PlayerHumanScript : PlayerScript
 		}
 		else
 		{
-			int num = UnityEngine.Random.Range(0, 6);
+			int randomModel = UnityEngine.Random.Range(0, 6);
 			for (int j = 0; j < 2; j++)
 			{
-				if (num == 0 && !NetworkedGameManagerScript._instance.PerkInfo[0])
+				if (randomModel == 0 && !NetworkedGameManagerScript._instance.PerkInfo[0])
 				{
-					num = 1;
+					randomModel = 1;
 				}
-				if (num == 1 && !NetworkedGameManagerScript._instance.PerkInfo[1])
+				if (randomModel == 1 && !NetworkedGameManagerScript._instance.PerkInfo[1])
 				{
-					num = 2;
+					randomModel = 2;
 				}
-				if (num == 2 && !NetworkedGameManagerScript._instance.PerkInfo[2])
+				if (randomModel == 2 && !NetworkedGameManagerScript._instance.PerkInfo[2])
 				{
-					num = 3;
+					randomModel = 3;
 				}
-				if (num == 3 && !NetworkedGameManagerScript._instance.PerkInfo[3])
+				if (randomModel == 3 && !NetworkedGameManagerScript._instance.PerkInfo[3])
 				{
-					num = 4;
+					randomModel = 4;
 				}
-				if (num == 4 && !NetworkedGameManagerScript._instance.PerkInfo[4])
+				if (randomModel == 4 && !NetworkedGameManagerScript._instance.PerkInfo[4])
 				{
-					num = 5;
+					randomModel = 5;
 				}
-				if (num == 5 && !NetworkedGameManagerScript._instance.PerkInfo[5])
+				if (randomModel == 5 && !NetworkedGameManagerScript._instance.PerkInfo[5])
 				{
-					num = 0;
+					randomModel = 0;
 				}
 			}
-			NetworkModelSkin = num;
+			NetworkModelSkin = randomModel;
 		}
 		NetworkTextureSkin = UnityEngine.Random.Range(0, Resources.LoadAll(RevealTexturePathByModel(ModelSkin)).Length);
 		NetworkSunglassesSync = sunglasses;
@@ -651,23 +647,23 @@ public class PlayerHumanScript : PlayerScript
 			return;
 		}
 		wpnmgr.AddAmmunition(amount, typeOf);
-		string text = "";
+		string ammoName = "";
 		switch (typeOf)
 		{
 		case "9mm":
-			text = UITextLocScript.GetLocalizationText("hints", true)[8];
+			ammoName = UITextLocScript.GetLocalizationText("hints", true)[8];
 			break;
 		case "762x51":
-			text = UITextLocScript.GetLocalizationText("hints", true)[9];
+			ammoName = UITextLocScript.GetLocalizationText("hints", true)[9];
 			break;
 		case "shells":
-			text = UITextLocScript.GetLocalizationText("hints", true)[10];
+			ammoName = UITextLocScript.GetLocalizationText("hints", true)[10];
 			break;
 		case ".50":
-			text = UITextLocScript.GetLocalizationText("hints", true)[8];
+			ammoName = UITextLocScript.GetLocalizationText("hints", true)[8];
 			break;
 		}
-		GameCanvasScript._instance.Hint(string.Format("{2} {3} {1} {0}.", text, amount, name, UITextLocScript.GetLocalizationText("hints", true)[7]));
+		GameCanvasScript._instance.Hint(string.Format("{2} {3} {1} {0}.", ammoName, amount, name, UITextLocScript.GetLocalizationText("hints", true)[7]));
 	}
 
 	public void OnSyncCurrentItemIdChange(int newitemid)
@@ -680,12 +676,11 @@ public class PlayerHumanScript : PlayerScript
 		{
 			NetworkSyncCurrentItemId = newitemid;
 		}
-		GameObject[] iD = IdItemObjects;
-		foreach (GameObject gameObject in iD)
+		foreach (GameObject itemObject in IdItemObjects)
 		{
-			if (gameObject != null)
+			if (itemObject != null)
 			{
-				gameObject.SetActive(false);
+				itemObject.SetActive(false);
 			}
 		}
 		if (IdItemObjects[newitemid] != null)
@@ -714,24 +709,24 @@ public class PlayerHumanScript : PlayerScript
 	[Command]
 	public void CmdSpawnThrowable(Vector3 rot, int drop, int id)
 	{
-		GameObject gameObject = null;
+		GameObject throwable = null;
 		switch (id)
 		{
 		case 0:
-			gameObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Flare"));
+			throwable = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Flare"));
 			break;
 		case 1:
-			gameObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Flashbang"));
+			throwable = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Flashbang"));
 			break;
 		}
-		gameObject.transform.position = base.transform.position + base.transform.forward * 0.5f + base.transform.up * 0.5f;
-		gameObject.transform.rotation = Quaternion.Euler(rot);
+		throwable.transform.position = base.transform.position + base.transform.forward * 0.5f + base.transform.up * 0.5f;
+		throwable.transform.rotation = Quaternion.Euler(rot);
 		if (drop == 0)
 		{
-			gameObject.GetComponent<Rigidbody>().AddForce(Quaternion.Euler(rot) * Vector3.forward * 125f, ForceMode.Impulse);
-			gameObject.GetComponent<Rigidbody>().AddTorque(rot * 75f, ForceMode.Impulse);
+			throwable.GetComponent<Rigidbody>().AddForce(Quaternion.Euler(rot) * Vector3.forward * 125f, ForceMode.Impulse);
+			throwable.GetComponent<Rigidbody>().AddTorque(rot * 75f, ForceMode.Impulse);
 		}
-		NetworkServer.Spawn(gameObject);
+		NetworkServer.Spawn(throwable);
 	}
 
 	public override void PlaySound(int clip)
@@ -760,13 +755,13 @@ public class PlayerHumanScript : PlayerScript
 		{
 			return;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(NetworkedGameManagerScript._instance.registeredItems[itemId]);
-		gameObject.transform.position = base.transform.position + base.transform.forward * 0.5f + base.transform.up * 0.5f;
-		gameObject.transform.rotation = Quaternion.Euler(rot);
-		gameObject.GetComponent<Rigidbody>().AddForce(Quaternion.Euler(rot) * Vector3.forward * 175f, ForceMode.Impulse);
-		gameObject.GetComponent<Rigidbody>().AddTorque(rot * 75f, ForceMode.Impulse);
-		gameObject.GetComponent<PickupItemScript>().NetworkAmmoIn = ammoIn;
-		NetworkServer.Spawn(gameObject);
+		GameObject item = UnityEngine.Object.Instantiate(NetworkedGameManagerScript._instance.registeredItems[itemId]);
+		item.transform.position = base.transform.position + base.transform.forward * 0.5f + base.transform.up * 0.5f;
+		item.transform.rotation = Quaternion.Euler(rot);
+		item.GetComponent<Rigidbody>().AddForce(Quaternion.Euler(rot) * Vector3.forward * 175f, ForceMode.Impulse);
+		item.GetComponent<Rigidbody>().AddTorque(rot * 75f, ForceMode.Impulse);
+		item.GetComponent<PickupItemScript>().NetworkAmmoIn = ammoIn;
+		NetworkServer.Spawn(item);
 	}
 
 	public void TakeMentalHealth()
@@ -940,18 +935,18 @@ public class PlayerHumanScript : PlayerScript
 			return;
 		}
 		RaycastHit hitInfo;
-		float num = spread / 65f;
+		float deviation = spread / 65f;
 		for (int i = 0; i < amount; i++)
 		{
-			Vector3 direction = YRotationCube.forward + YRotationCube.up * UnityEngine.Random.Range(0f - num, num) + YRotationCube.right * UnityEngine.Random.Range(0f - num, num);
+			Vector3 direction = YRotationCube.forward + YRotationCube.up * UnityEngine.Random.Range(-deviation, deviation) + YRotationCube.right * UnityEngine.Random.Range(-deviation, deviation);
 			if (Physics.Raycast(SyncBones[SyncBones.Length - 1].position + SyncBones[SyncBones.Length - 1].forward * 0.2f, direction, out hitInfo, 50f, PlayerMask) && !hitInfo.collider.GetComponent<BotScript>() && !hitInfo.collider.GetComponent<PlayerScript>())
 			{
-				GameObject obj = UnityEngine.Object.Instantiate((GameObject)Resources.Load("Bullethole"));
-				obj.transform.parent = hitInfo.collider.transform;
-				obj.transform.position = hitInfo.point;
-				obj.transform.rotation = Quaternion.LookRotation(-hitInfo.normal);
-				obj.transform.Translate(0f, 0f, -0.08f, Space.Self);
-				UnityEngine.Object.Destroy(obj, 20f);
+				GameObject bulletHole = UnityEngine.Object.Instantiate((GameObject)Resources.Load("Bullethole"));
+				bulletHole.transform.parent = hitInfo.collider.transform;
+				bulletHole.transform.position = hitInfo.point;
+				bulletHole.transform.rotation = Quaternion.LookRotation(-hitInfo.normal);
+				bulletHole.transform.Translate(0f, 0f, -0.08f, Space.Self);
+				UnityEngine.Object.Destroy(bulletHole, 20f);
 			}
 		}
 	}

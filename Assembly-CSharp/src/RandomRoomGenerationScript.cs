@@ -270,14 +270,14 @@ public class RandomRoomGenerationScript : NetworkBehaviour
         // If the ray hits nothing, hit.point stays at zero and the corpse is placed near the
         // origin.
         Physics.Raycast(pos, Vector3.down, out hit);
-        Instantiate(Resources.Load("RandGen_roomCorpse") as Object, hit.point + Vector3.up * 0.758f, Quaternion.Euler(0f,(float)Random.Range(0,360), 0f));
+        Instantiate(Resources.Load("RandGen_roomCorpse"), hit.point + Vector3.up * 0.758f, Quaternion.Euler(0f,Random.Range(0,360), 0f));
     }
 
     void DS_placeBomb(Vector3 pos)
     {
         RaycastHit hit;
         Physics.Raycast(pos, Vector3.down, out hit);
-        var dsbomb = Instantiate(Resources.Load("DemoSquadBomb") as Object, hit.point, Quaternion.Euler(0f, 0f, 0f)) as GameObject;
+        var dsbomb = Instantiate(Resources.Load("DemoSquadBomb"), hit.point, Quaternion.identity) as GameObject;
         NetworkServer.Spawn(dsbomb);
         // Sets the position again after spawning so the networked transform carries the hit point.
         dsbomb.transform.position = hit.point;
@@ -326,7 +326,7 @@ public class RandomRoomGenerationScript : NetworkBehaviour
         // The end prefab is drawn where the generation loop runs and sent along, so every client
         // places the same one whatever its own cursor holds.
         GameObject genRoom = Instantiate(possibleEnds[end]);
-        genRoom.transform.position = new Vector3(pos.x, pos.y, pos.z);
+        genRoom.transform.position = pos;
         genRoom.transform.rotation = Quaternion.Euler(0f, yrot, 0f);
     }
     
@@ -334,7 +334,7 @@ public class RandomRoomGenerationScript : NetworkBehaviour
     {
         if (NetworkedGameManagerScript._instance.isServer)
         {
-            var doorObj = Instantiate(Resources.Load("Door") as Object) as GameObject;
+            var doorObj = Instantiate(Resources.Load("Door")) as GameObject;
             NetworkServer.Spawn(doorObj);
             doorObj.GetComponent<DoorScript>().NetworkClearanceLevel = Random.Range(0, 6);
             doorObj.GetComponent<DoorScript>().NetworkPasscode = Random.Range(0, 9999);

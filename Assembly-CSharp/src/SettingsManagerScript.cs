@@ -86,7 +86,7 @@ public class SettingsManagerScript : MonoBehaviour
         MouseSens = MenuSettingsScript.instance.mouseSens.value;
         MouseSmooth = MenuSettingsScript.instance.mouseSmooth.value;
         // The slider runs from 0 to 100 and is stored as a fraction, so 80 becomes 0.8.
-        maxVolume = (float)MenuSettingsScript.instance.gameVolume.value / 100;
+        maxVolume = MenuSettingsScript.instance.gameVolume.value / 100;
         colorAndBloom = MenuSettingsScript.instance.ColorAndBloom.isOn;
         motionBlur = MenuSettingsScript.instance.MotionBlur.isOn;
         ambOcclusion = MenuSettingsScript.instance.AmbOcclusion.isOn;
