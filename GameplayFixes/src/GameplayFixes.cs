@@ -217,14 +217,14 @@ static class Patch_GameMgr_SetDocumentsAmount
             if (total > amt)
                 fAmt.SetValue(__instance, total);
 
-            var inst = GameplayFixesPlugin.Instance != null ? GameplayFixesPlugin.Instance.GetComponent<FixesRunner>() : null;
-            if (inst == null) inst = GameObject.FindObjectOfType<FixesRunner>();
-            if (inst != null)
+            var runner = GameplayFixesPlugin.Instance != null ? GameplayFixesPlugin.Instance.GetComponent<FixesRunner>() : null;
+            if (runner == null) runner = GameObject.FindObjectOfType<FixesRunner>();
+            if (runner != null)
             {
                 // Document objects may spawn after SetDocumentsAmount, so the count is repeated in
                 // a coroutine on the persistent runner. The runner outlives scene loads because it
                 // is marked DontDestroyOnLoad.
-                inst.StartCoroutine(DelayedRecalc(__instance));
+                runner.StartCoroutine(DelayedRecalc(__instance));
             }
 
             // refresh overlay after spawn-time accounting
@@ -657,16 +657,16 @@ public class FixesRunner : MonoBehaviour
         if (_frameTick < 60) return; // refresh every ~1s
         _frameTick = 0;
 
-        int c; int a; bool m;
-        if (GameplayFixesPlugin.TryGetDocumentStats(out c, out a, out m))
+        int collected; int amount; bool isDocMode;
+        if (GameplayFixesPlugin.TryGetDocumentStats(out collected, out amount, out isDocMode))
         {
             // The state is rewritten only when a value has changed.
             if (!DocOverlayState.Initialized
-                || DocOverlayState.Collected != c
-                || DocOverlayState.Amount != a
-                || DocOverlayState.IsDocMode != m)
+                || DocOverlayState.Collected != collected
+                || DocOverlayState.Amount != amount
+                || DocOverlayState.IsDocMode != isDocMode)
             {
-                DocOverlayState.Set(c, a, m);
+                DocOverlayState.Set(collected, amount, isDocMode);
             }
         }
     }
@@ -881,18 +881,18 @@ static class Patch_Door_Start
             try { navComp = Traverse.Create(__instance).Field("navComp").GetValue<Component>(); } catch {}
             // An existing obstacle is reused so a door never ends up with two. The size and
             // carving settings apply only to an obstacle created here.
-            NavMeshObstacle agent = navComp != null ? navComp as NavMeshObstacle : null;
-            if (agent == null) agent = go.GetComponent<NavMeshObstacle>();
-            if (agent == null)
+            NavMeshObstacle obstacle = navComp != null ? navComp as NavMeshObstacle : null;
+            if (obstacle == null) obstacle = go.GetComponent<NavMeshObstacle>();
+            if (obstacle == null)
             {
-                agent = go.AddComponent<NavMeshObstacle>();
+                obstacle = go.AddComponent<NavMeshObstacle>();
                 // Carving cuts a hole in the NavMesh so agents path around the door instead of
                 // just avoiding it. carveOnlyStationary set to false keeps the hole updated while
                 // the door moves.
-                agent.carving = true;
-                agent.carveOnlyStationary = false;
-                agent.shape = NavMeshObstacleShape.Box;
-                agent.size = new Vector3(1.2f, 2.5f, 0.3f);
+                obstacle.carving = true;
+                obstacle.carveOnlyStationary = false;
+                obstacle.shape = NavMeshObstacleShape.Box;
+                obstacle.size = new Vector3(1.2f, 2.5f, 0.3f);
             }
 
             // Derive initial state
@@ -902,7 +902,7 @@ static class Patch_Door_Start
             // The obstacle is on only for a closed door that still has health. This sets the state
             // at Start; the patches on the door's SyncVar setters update it later.
             bool shouldEnable = (!isOpened && hp > 0f);
-            agent.enabled = shouldEnable;
+            obstacle.enabled = shouldEnable;
         }
         catch {}
     }

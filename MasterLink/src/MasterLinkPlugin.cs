@@ -358,10 +358,10 @@ public class MasterLinkPlugin : BaseUnityPlugin
 							{
 								var e = new Entry();
 								e.address = hostPort[0];
-								int p; p = 0; int.TryParse(hostPort[1], out p); e.port = p;
+								int.TryParse(hostPort[1], out e.port);
 								e.name = parts[1];
-								int pl; pl = 0; int.TryParse(parts[2], out pl); e.players = pl;
-								int mx; mx = 0; int.TryParse(parts[3], out mx); e.max = mx;
+								int.TryParse(parts[2], out e.players);
+								int.TryParse(parts[3], out e.max);
 								_entries.Add(e);
 							}
 						}
