@@ -124,10 +124,10 @@ public class PlayerHumanScript : PlayerScript
 		}
 		switch (change)
 		{
-		case 2:
+		case (int)PlayerModel.Bunny:
 			selfrevival_lives = 2;
 			break;
-		case 4:
+		case (int)PlayerModel.Mouse:
 			selfrevival_lives = 4;
 			break;
 		}
@@ -137,19 +137,19 @@ public class PlayerHumanScript : PlayerScript
 	{
 		switch (model)
 		{
-		case 0:
+		case (int)PlayerModel.Cat:
 			return "Skins/Cats";
-		case 1:
+		case (int)PlayerModel.Dog:
 			return "Skins/Dogs";
-		case 2:
+		case (int)PlayerModel.Bunny:
 			return "Skins/Hares";
-		case 3:
+		case (int)PlayerModel.Fox:
 			return "Skins/Foxes";
-		case 4:
+		case (int)PlayerModel.Mouse:
 			return "Skins/Mice";
-		case 5:
+		case (int)PlayerModel.Raccoon:
 			return "Skins/Raccoons";
-		case 6:
+		case (int)PlayerModel.Hazard:
 			return "Skins/Hazard";
 		default:
 			return "Skins/Cats";
@@ -226,13 +226,13 @@ public class PlayerHumanScript : PlayerScript
 		base.ApplyHealthChange(change);
 		if (amount > 5f)
 		{
-			if (freelookscr != null && AdrenalinePump <= 0f && NetworkedGameManagerScript._instance.gamemod != NetworkedGameManagerScript.GameModificator.NoStun && ModelSkin != 5)
+			if (freelookscr != null && AdrenalinePump <= 0f && NetworkedGameManagerScript._instance.gamemod != NetworkedGameManagerScript.GameModificator.NoStun && ModelSkin != (int)PlayerModel.Raccoon)
 			{
 				freelookscr.HurtSwayAdd(amount);
 				freelookscr.AddShock(amount / 40f);
 			}
 			CustomAudioSourceScript.PlayClipAtPoint((AudioClip)Resources.Load("PlayerSounds/monsterhit" + UnityEngine.Random.Range(1, 6)), base.transform.position, 0.7f);
-			if (change < 20f && helmetObj.activeInHierarchy && ModelSkin != 6)
+			if (change < 20f && helmetObj.activeInHierarchy && ModelSkin != (int)PlayerModel.Hazard)
 			{
 				if (!base.isLocalPlayer)
 				{
@@ -375,7 +375,7 @@ public class PlayerHumanScript : PlayerScript
 	{
 		while (true)
 		{
-			if (PlayerHealth < lowhealthpoint && PlayerHealth > 0f && ModelSkin != 3)
+			if (PlayerHealth < lowhealthpoint && PlayerHealth > 0f && ModelSkin != (int)PlayerModel.Fox)
 			{
 				CallRpcPlayerLowHealthMoanPlay(base.netId);
 			}
@@ -519,7 +519,7 @@ public class PlayerHumanScript : PlayerScript
 				skinnedMeshRenderer.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
 			}
 			GameCanvasScript._instance.SwitchSpectatorText(false);
-			if (ModelSkin == 0)
+			if (ModelSkin == (int)PlayerModel.Cat)
 			{
 				AmbientLight.range = 20f;
 				AmbientLight.intensity = 0.75f;
@@ -766,7 +766,7 @@ public class PlayerHumanScript : PlayerScript
 
 	public void TakeMentalHealth()
 	{
-		if (ModelSkin != 3)
+		if (ModelSkin != (int)PlayerModel.Fox)
 		{
 			MentalHealth -= UnityEngine.Random.Range(2.5f, 10f);
 		}
@@ -823,7 +823,7 @@ public class PlayerHumanScript : PlayerScript
 			ProceedGravity();
 		}
 		ProceedJumpMechanics();
-		if (base.isServer && PlayerHealth > 100f && ModelSkin != 1)
+		if (base.isServer && PlayerHealth > 100f && ModelSkin != (int)PlayerModel.Dog)
 		{
 			NetworkPlayerHealth = Mathf.Lerp(PlayerHealth, 100f, Time.deltaTime * 0.04f);
 		}
@@ -908,7 +908,7 @@ public class PlayerHumanScript : PlayerScript
 
 	public override void StunPlayer()
 	{
-		if (ModelSkin == 4)
+		if (ModelSkin == (int)PlayerModel.Mouse)
 		{
 			freelookscr.ShockValue = 1f;
 			freelookscr.StunValue = 1f;
